@@ -1,0 +1,68 @@
+// Stand-in for Unity's navigation: an agent that walks straight to its destination on a flat navmesh at y = 0.
+namespace UnityEngine.AI
+{
+    public struct NavMeshHit
+    {
+        public Vector3 position, normal;
+        public float distance;
+        public bool hit;
+    }
+
+    public static class NavMesh
+    {
+        public const int AllAreas = -1;
+        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+        {
+            hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0, sourcePosition.z), normal = Vector3.up, distance = System.Math.Abs(sourcePosition.y), hit = true };
+            return true;
+        }
+    }
+
+    public class NavMeshAgent : Behaviour
+    {
+        public float speed = 3.5f, acceleration = 8, angularSpeed = 120, stoppingDistance;
+        public bool autoBraking = true, updatePosition = true, updateRotation = true;
+        Vector3 _destination;
+        bool _hasPath, _stopped;
+        public Vector3 velocity { get; private set; }
+        public bool isStopped { get => _stopped; set { if (Active) _stopped = value; } }
+        public bool hasPath => _hasPath;
+        public bool pathPending => false;
+        public Vector3 destination { get => _destination; set => SetDestination(value); }
+        public float remainingDistance => _hasPath ? Flat(_destination - transform.position).magnitude : 0;
+        public Vector3 nextPosition { get => transform.position; set { if (Active) transform.position = Flat(value); } }
+        bool Active => enabled && gameObject.activeInHierarchy;
+        static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+
+        public bool SetDestination(Vector3 target)
+        {
+            if (!Active) return false;
+            _destination = Flat(target);
+            _hasPath = true;
+            return true;
+        }
+        public void Stop() => isStopped = true;
+        public void Resume() => isStopped = false;
+        public void ResetPath() { if (Active) _hasPath = false; }
+        public void Move(Vector3 offset) { if (Active) transform.position = Flat(transform.position + offset); }
+        public bool Warp(Vector3 pos)
+        {
+            if (!Active) return false;
+            transform.position = Flat(pos);
+            _hasPath = false;
+            return true;
+        }
+
+        internal override void EngineUpdate()
+        {
+            float dt = Time.deltaTime;
+            Vector3 to = Flat(_destination - transform.position);
+            float d = to.magnitude, len = _hasPath && !_stopped && d > stoppingDistance ? System.Math.Min(speed * dt, d - stoppingDistance) : 0;
+            Vector3 step = len > 0 ? to * (len / d) : Vector3.zero;
+            velocity = dt > 0 ? step / dt : Vector3.zero;
+            if (step == Vector3.zero || !updatePosition) return;
+            transform.position = Flat(transform.position + step);
+            if (updateRotation) transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(step), angularSpeed * dt);
+        }
+    }
+}
