@@ -65,7 +65,7 @@ public class GlobalDamage : MonoBehaviour
             {
                 // No source position, knock-back or explosion is passed, and dead characters are
                 // skipped.
-                character.Damage(_damage, Vector3.zero, 0f, 0f);
+                character.Damage(_damage, Vector3.zero, 0f, 0f, 0f);
             }
         }
     }
