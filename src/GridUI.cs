@@ -37,6 +37,10 @@ public class GridUI : MonoBehaviour
     [SerializeField]
     private MatchMenuPanel _matchMenu;
 
+    // The flag the player's army carries.
+    [SerializeField]
+    private Sprite _playerFlag;
+
     [Header("Scenes")]
     [SerializeField]
     private int _customCostLimit = 1000;
@@ -91,6 +95,8 @@ public class GridUI : MonoBehaviour
         GridFormation formation = go.AddComponent<GridFormation>();
         formation.Team = team;
         formation.Slots = new GridSlot[_playerCells.Length];
+        if (team == BattleGrid.teamside.Player)
+            formation.Flag = _playerFlag;
         return formation;
     }
 

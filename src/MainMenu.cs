@@ -116,6 +116,10 @@ public class MainMenu : MonoBehaviour
                 break;
         }
         match.MenuMode = GameDatabase.MatchSetup.menuMode.None;
+
+        // The menu tutorial (LevelsUI puts its level step first) runs until it is saved as finished.
+        if (!SaveManager.Instance.TutorialIsFinished(TutorialManager.Instance.GetTutorialByIndex(0).Id))
+            TutorialManager.Instance.ContinueTutorial(0);
     }
 
     /// <summary>

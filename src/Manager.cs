@@ -384,8 +384,8 @@ public class Manager : MonoBehaviour
             if (!PhotonManager.Instance.IsMaster())
             {
                 // switch them around if you are not the master
-                playerGrid.Team = BattleGrid.teamside.Player;
-                enemyGrid.Team = BattleGrid.teamside.Enemy;
+                playerGrid.Team = BattleGrid.teamside.Enemy;
+                enemyGrid.Team = BattleGrid.teamside.Player;
             }
 
             //setup multiplayer
@@ -1251,6 +1251,8 @@ public class Manager : MonoBehaviour
     private IEnumerator displayMultiplayer(bool showRankScreen)
     {
         yield return new WaitForSeconds(2f);
+        GamePanel.SetActive(false);
+        _multiplayerPanel.SetActive(true);
         ShowAds();
     }
 

@@ -381,7 +381,6 @@ public class archer : MonoBehaviour
     AudioClip[] _shootSound;
 
     bool shooting;
-    bool addArrowForce;
     Arrow newArrow;
     float shootingForce;
 
@@ -544,7 +543,7 @@ public class archer : MonoBehaviour
                         newArrow = Spawn(arrow.gameObject, arrowSpawner.position, offsetRotation).GetComponent<Arrow>();
 
                     newArrow.Damage = _character.damage;
-                    addArrowForce = true;
+                    newArrow.Body.AddForce(newArrow.transform.forward * _force, ForceMode.VelocityChange);
                 }
                 else if (ShootMode == shootMode.Projectile)
                 {

@@ -340,7 +340,7 @@ public class PhotonClient
                 int master = Room.MasterClientId;
                 Room.MasterClientId = (int)m["master"];
                 Call("OnPhotonPlayerDisconnected", gone);
-                if (master != Room.MasterClientId)
+                if (Room != null && master != Room.MasterClientId)
                     Call("OnMasterClientSwitched", Room.Players[Room.MasterClientId]);
                 break;
             case "pprops":

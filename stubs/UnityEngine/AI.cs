@@ -59,7 +59,8 @@ namespace UnityEngine.AI
             Vector3 to = Flat(_destination - transform.position);
             float d = to.magnitude, len = _hasPath && !_stopped && d > stoppingDistance ? System.Math.Min(speed * dt, d - stoppingDistance) : 0;
             Vector3 step = len > 0 ? to * (len / d) : Vector3.zero;
-            velocity = dt > 0 ? step / dt : Vector3.zero;
+            // Without a step the agent brakes at its acceleration, as Unity's does
+            velocity = step != Vector3.zero ? step / dt : Vector3.MoveTowards(velocity, Vector3.zero, acceleration * dt);
             if (step == Vector3.zero || !updatePosition) return;
             transform.position = Flat(transform.position + step);
             if (updateRotation) transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(step), angularSpeed * dt);
