@@ -22,7 +22,7 @@ public class MatchMenuPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Called by the special buttons; the battle offers the picked special once.
+    /// Called by the special buttons; the picked special is the battle's special A.
     /// </summary>
     public void PickSpecial(int index)
     {

@@ -200,6 +200,7 @@ public class MultiplayerRightPanel : MonoBehaviour {
         {
             MainMenu.Instance.ShowMessage("You did not set up any units");
             closeButton.Press();
+            PhotonManager.Instance.BackToLobby();
             return;
         }
 
@@ -207,6 +208,7 @@ public class MultiplayerRightPanel : MonoBehaviour {
         {
             MainMenu.Instance.ShowMessage("Your opponent did not set up his grid");
             closeButton.Press();
+            PhotonManager.Instance.BackToLobby();
             return;
         }
 
