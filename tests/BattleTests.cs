@@ -251,7 +251,7 @@ public class BattleTests : GameTest
     {
         Menu();
         Play("toggle AreaMode on");
-        Level(1, 1, 5);
+        Level(1, 0, 0, 0, 1, 5);
         Go();
         Assert.True(Shown("FieldManager"));
         Assert.True(Until(() => Units.All(u => u.CurrentTarget), 15));

@@ -353,6 +353,7 @@ public class OnlineTests : GameTest
         Got(101);
         Send(b, 102, empty);
         Message("Your opponent did not set up his grid");
+        Assert.True(Net(() => !PhotonNetwork.inRoom));
 
         _relay.Stop();
         Message("You were disconnected from the server. Please try again later");
