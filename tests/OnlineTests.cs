@@ -256,6 +256,19 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void J29_OpponentLeavingHandsItsUnitsToTheLocalSide()
+    {
+        Lobby();
+        var b = Bob();
+        Battle(b);
+        Character his = Manager.Instance.Enemies[0];
+        EngineHost.Run(3);
+        Assert.False(his.Shooting);
+        b.LeaveRoom();
+        Assert.True(Net(() => his.Shooting, 20));
+    }
+
+    [Fact]
     public void J30_LeaderboardTabsListNamesAndPointsWithOwnRowColouredAndShown()
     {
         Accounts(Enumerable.Range(0, 105).Select(i => ($"{i:X16}", "P" + i, 1000 - i)).ToArray());
