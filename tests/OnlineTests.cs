@@ -50,7 +50,7 @@ public class OnlineTests : GameTest
     }
 
     // Replies come on other threads: frames go on (simulated time) with a short pause each while waiting.
-    static bool Net(Func<bool> done, float s = 60) => Until(() => { if (done()) return true; Thread.Sleep(1); return false; }, s);
+    static bool Net(Func<bool> done, float s = 60) => Until(() => { if (done()) return true; Thread.Sleep(5); return false; }, s);
 
     static bool Shown(string name) => Find<Transform>(name) != null;
 
