@@ -178,7 +178,7 @@ namespace PlayFab
                 answer = Locked(work);
             }
             catch (Failure f) { answer = f.Error; }
-            catch (IOException e) { answer = new PlayFabError { Error = PlayFabErrorCode.ServiceUnavailable, ErrorMessage = e.Message }; }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { answer = new PlayFabError { Error = PlayFabErrorCode.ServiceUnavailable, ErrorMessage = e.Message }; }
             EngineHost.Post(() =>
             {
                 if (answer is PlayFabError e) fail?.Invoke(e);
