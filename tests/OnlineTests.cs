@@ -317,7 +317,7 @@ public class OnlineTests : GameTest
         PhotonManager.Instance.rewardSetup = rewards;
         Assert.True(Net(() => Manager.victory, 60));
         Kill(b, Manager.Instance.Allies[0]);
-        Thread.Sleep(50); // the kill must land within the 0.5 s before the result
+        Thread.Sleep(300); // the kill must land within the 0.5 s before the result (no frames run meanwhile)
         check(12, 56, 1, 1, "5 & -4PTS", null);
         Assert.Contains("Draw!", Log.ToString());
 
@@ -335,6 +335,20 @@ public class OnlineTests : GameTest
         Play("click MessageClose");
     }
 
+    // The game invites Bob, who joins its room and answers.
+    void Invited(PhotonClient b, bool reply)
+    {
+        _got.Clear();
+        Play("click FriendsButton");
+        Assert.True(Net(() => Shown("Online") && PhotonNetwork.insideLobby));
+        Play("click Invite");
+        Assert.True(Net(() => PhotonNetwork.inRoom && b.RoomList.Any(r => r.Name == PhotonNetwork.room.Name && (string)r.CustomProperties["invite"] == BobId)));
+        b.JoinRoom(PhotonNetwork.room.Name);
+        Assert.True(Net(() => b.Room != null));
+        Send(b, 100, reply);
+        if (reply) Assert.True(Net(() => Shown("Side")));
+    }
+
     [Fact]
     public void OnlineErrorPathsCloseTheMatchOrTellThePlayer()
     {
@@ -346,22 +360,20 @@ public class OnlineTests : GameTest
         Message("The opponent left the game");
         Assert.True(Net(() => Shown("Status") && !PhotonNetwork.inRoom));
 
-        Setup(b);
+        // From here the game invites: its own room names Bob, so once it has left nothing joins it back.
+        b.JoinLobby();
+        Play("click AddFriendButton", "type FriendInput Bob", "click FriendOK");
+        Invited(b, true);
         Assert.True(Until(() => Shown("Overlay"), 95));
         Assert.Equal(empty, Got(102));
         Message("The opponent left the game");
-        Leave(b);
 
-        Play("click AddFriendButton", "type FriendInput Bob", "click FriendOK");
-        Assert.True(Net(() => Shown("Online") && PhotonNetwork.insideLobby));
-        Play("click Invite");
-        Assert.True(Net(() => b.RoomList.Any(r => (string)r.CustomProperties["invite"] == BobId)));
-        b.JoinRoom(b.RoomList.First().Name);
-        Assert.True(Net(() => b.Room != null));
-        Send(b, 100, false);
+        Leave(b);
+        Invited(b, false);
         Message("Your invite was rejected!");
 
-        Setup(b);
+        Leave(b);
+        Invited(b, true);
         Play("click Card2", "click PlayerCell1", "click Ready");
         Got(101);
         Send(b, 102, empty);
