@@ -27,9 +27,6 @@ namespace Example
 
         public static void Create()
         {
-            string[] names = { "Ground", "Knight", "Enemy", "Dead", "KnightDamage", "EnemyDamage", "Areas" };
-            for (int i = 0; i < names.Length; i++)
-                LayerMask.Names[Ground + i] = names[i];
             // Damage layers meet the other side's units and the ground; areas meet units; the dead nothing
             int[] meets = { Dead, 0, AllyDamage, 1 << EnemyUnit | 1 << Ground, EnemyDamage, 1 << AllyUnit | 1 << Ground, Areas, 1 << AllyUnit | 1 << EnemyUnit };
             for (int i = 0; i < meets.Length; i += 2)

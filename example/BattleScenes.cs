@@ -30,13 +30,6 @@ namespace Example
             SceneManager.Register(Multiplayer, () => Battle(A.PooledSetup, false));
         }
 
-        private static T Sets<T>(T target, params object[] fields)
-        {
-            for (int i = 0; i < fields.Length; i += 2)
-                Set(target, (string)fields[i], fields[i + 1]);
-            return target;
-        }
-
         private static void LoadingScene()
         {
             var root = Ui("LoadingScreen", null, 0, 0, 1280, 720);

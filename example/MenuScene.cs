@@ -20,16 +20,6 @@ namespace Example
             SceneManager.Register(Game.FirstScene, Make);
         }
 
-        /// <summary>
-        /// Sets several serialized fields: name, value, name, value...
-        /// </summary>
-        private static T Sets<T>(T target, params object[] fields)
-        {
-            for (int i = 0; i < fields.Length; i += 2)
-                B.Set(target, (string)fields[i], fields[i + 1]);
-            return target;
-        }
-
         private static Transform Ui(string name, Transform parent, float x = 0, float y = 0, bool active = true)
         {
             var go = B.Ui(name, parent, x, y);
@@ -51,7 +41,7 @@ namespace Example
         private static Button Open(Transform parent, string name, UIPanel panel, float x = 0, float y = 0)
         {
             var b = Button(parent, name, null, null);
-            b.onClick.AddPersistentListener(Sets(b.gameObject.AddComponent<PanelButton>(), "_panel", panel), "Press");
+            b.onClick.AddPersistentListener(B.Sets(b.gameObject.AddComponent<PanelButton>(), "_panel", panel), "Press");
             ((RectTransform)b.transform).anchoredPosition = new Vector2(x, y);
             return b;
         }
@@ -82,10 +72,10 @@ namespace Example
 
             // Tutorials: the menu one; LevelsUI puts its "tap level 1" step in front of it.
             Transform tp = Ui("TutorialPanel", canvas);
-            var tutorials = Sets(canvas.gameObject.AddComponent<TutorialManager>(), "_panel", tp.gameObject, "_message", Text(tp, "TutorialText"));
+            var tutorials = B.Sets(canvas.gameObject.AddComponent<TutorialManager>(), "_panel", tp.gameObject, "_message", Text(tp, "TutorialText"));
             Button(tp, "TutorialNext", tutorials, "NextStep");
-            var tutorial = Sets(new TutorialManager.Tutorial(), "_id", TutorialId);
-            tutorial.Steps.Add(Sets(new TutorialManager.Tutorial.TargetType(), "_message", "Place your units on the grid and press START"));
+            var tutorial = B.Sets(new TutorialManager.Tutorial(), "_id", TutorialId);
+            tutorial.Steps.Add(B.Sets(new TutorialManager.Tutorial.TargetType(), "_message", "Place your units on the grid and press START"));
             B.Set(tutorials, "_tutorials", new List<TutorialManager.Tutorial> { tutorial });
 
             // Start panel, with the UI tutorial masks over its first buttons.
@@ -98,7 +88,7 @@ namespace Example
             achievements.onClick.AddPersistentListener(achievements.gameObject.AddComponent<AchievementsButton>(), "ShowAchievements");
             Transform ads = Ui("AdsButton", s, 1000, 600);
             ads.gameObject.AddComponent<CanvasGroup>();
-            var adsButton = Sets(ads.gameObject.AddComponent<AdsButton>(), "_reward", 50, "_rewardText", Text(ads, "AdReward"));
+            var adsButton = B.Sets(ads.gameObject.AddComponent<AdsButton>(), "_reward", 50, "_rewardText", Text(ads, "AdReward"));
             Button(ads, "WatchAd", adsButton, "ShowAd");
             Transform frame = Ui("MaskFrame", s);
             var maskButton = Ui("MaskButton", frame).gameObject.AddComponent<TutorialButton>();
@@ -107,7 +97,7 @@ namespace Example
             {
                 Transform m = Ui("Mask" + i, s, 0, 0, i == 1);
                 Text(m, "Mask" + i + "Text", "Tap here: " + masked[i - 1].name);
-                next = Sets(m.gameObject.AddComponent<TutorialMask>(), "Element", masked[i - 1].transform, "MaskButton", maskButton, "Next", next);
+                next = B.Sets(m.gameObject.AddComponent<TutorialMask>(), "Element", masked[i - 1].transform, "MaskButton", maskButton, "Next", next);
             }
 
             // Levels panel: LevelsUI pages the level buttons made from the templates.
@@ -120,14 +110,14 @@ namespace Example
             var levelButton = Button(lv, "LevelButton", null, null);
             Transform lockMark = Ui("Lock", levelButton.transform);
             Text(lockMark, "LockText", "LOCKED");
-            var lb = Sets(levelButton.gameObject.AddComponent<LevelButton>(), "_number", Text(levelButton.transform, "LevelNumber"), "_lock", lockMark.gameObject);
+            var lb = B.Sets(levelButton.gameObject.AddComponent<LevelButton>(), "_number", Text(levelButton.transform, "LevelNumber"), "_lock", lockMark.gameObject);
             levelButton.onClick.AddPersistentListener(lb, "Press");
             levelButton.onClick.AddPersistentListener(tutorials, "NextStep");
             Transform dots = Ui("PageDots", lv);
-            var navigator = Sets(dots.gameObject.AddComponent<PageNavigator>(), "_dotTemplate", B.Image(dots, "Dot"));
+            var navigator = B.Sets(dots.gameObject.AddComponent<PageNavigator>(), "_dotTemplate", B.Image(dots, "Dot"));
             var levelsUI = lv.gameObject.AddComponent<LevelsUI>();
-            var step = Sets(new TutorialManager.Tutorial.TargetType(), "_message", "Tap level 1", "_marker", (RectTransform)Ui("TutorialMarker", canvas, 0, 0, false));
-            Sets(levelsUI, "_levelButtonTemplate", lb, "_pageTemplate", page, "_levelsPerPage", 2, "_transitionSpeed", 2f, "_pageNavi", navigator,
+            var step = B.Sets(new TutorialManager.Tutorial.TargetType(), "_message", "Tap level 1", "_marker", (RectTransform)Ui("TutorialMarker", canvas, 0, 0, false));
+            B.Sets(levelsUI, "_levelButtonTemplate", lb, "_pageTemplate", page, "_levelsPerPage", 2, "_transitionSpeed", 2f, "_pageNavi", navigator,
                 "_backButton", Button(lv, "LevelsBack", levelsUI, "SwitchPage", false).gameObject,
                 "_nextButton", Button(lv, "LevelsNext", levelsUI, "SwitchPage", true).gameObject, "_tutorialId", TutorialId, "_tutorialStep", step);
             Open(lv, "LevelsClose", start);
@@ -146,12 +136,12 @@ namespace Example
                 enemyCells[i] = Cell(enemyGrid, "EnemyCell" + (i + 1), gridUI, "PressEnemyCell", i);
             }
             Transform mm = Ui("MatchMenu", g);
-            var matchMenu = Sets(mm.gameObject.AddComponent<MatchMenuPanel>(), "_title", Text(mm, "MatchTitle"),
+            var matchMenu = B.Sets(mm.gameObject.AddComponent<MatchMenuPanel>(), "_title", Text(mm, "MatchTitle"),
                 "_specials", new[] { Assets.SpecialA }, "_specialIcon", B.Image(mm, "SpecialIcon"));
             Button(mm, "Special1", matchMenu, "PickSpecial", 0);
             Button(mm, "Start", gridUI, "StartMatch");
             Open(mm, "GridBack", start);
-            Sets(gridUI, "_units", units, "_playerCells", playerCells, "_enemyCells", enemyCells, "_enemyGrid", enemyGrid.gameObject,
+            B.Sets(gridUI, "_units", units, "_playerCells", playerCells, "_enemyCells", enemyCells, "_enemyGrid", enemyGrid.gameObject,
                 "_costText", Text(g, "Cost"), "_matchMenu", matchMenu, "_playerFlag", Assets.Sprite("Player flag", Color.blue), "_customScene", BattleScenes.Custom, "_multiplayerScene", BattleScenes.Multiplayer);
             GameObject singleText = Text(g, "SinglePlayerText", "Place your units").gameObject;
 
@@ -159,12 +149,12 @@ namespace Example
             var setup = ms.gameObject.AddComponent<MultiplayerRightPanel>();
             var ready = Button(ms, "Ready", setup, "OnReadyPressed");
             var back = Button(ms, "MatchBack", setup, "OnBackPressed");
-            var close = Sets(back.gameObject.AddComponent<PanelButton>(), "_panel", lobby);
+            var close = B.Sets(back.gameObject.AddComponent<PanelButton>(), "_panel", lobby);
             back.onClick.AddPersistentListener(close, "Press");
             Transform warning = Ui("GridWarning", ms), overlay = Ui("Overlay", ms);
             warning.gameObject.AddComponent<Animator>();
             Text(overlay, "OverlayText", "Waiting for the battle");
-            Sets(setup, "multiplayerSettings", Assets.Multiplayer, "matchPanel", ms.gameObject, "opponentName", Text(ms, "OpponentName"),
+            B.Sets(setup, "multiplayerSettings", Assets.Multiplayer, "matchPanel", ms.gameObject, "opponentName", Text(ms, "OpponentName"),
                 "opponentRankDescription", Text(ms, "OpponentRank"), "opponentRankImage", B.Image(ms, "OpponentRankIcon"), "countdownText", Text(ms, "Countdown"),
                 "_gridWarning", warning.GetComponent<Animator>(), "closeButton", close, "opponentReadyCheckmark", B.Image(ms, "OpponentReady"),
                 "matchMenuPanel", matchMenu, "readyButton", ready.GetComponent<Image>(), "readyPressed", Assets.Sprite("ReadyPressed"),
@@ -180,7 +170,7 @@ namespace Example
                 string n = "Pack" + (i + 1);
                 var b = Button(shop.transform, n, null, null);
                 Transform t = b.transform;
-                buttons[i] = Sets(b.gameObject.AddComponent<IAPButton>(), "_icon", B.Image(t, n + "Icon"), "_gold", Text(t, n + "Gold"),
+                buttons[i] = B.Sets(b.gameObject.AddComponent<IAPButton>(), "_icon", B.Image(t, n + "Icon"), "_gold", Text(t, n + "Gold"),
                     "_bonus", Text(t, n + "Bonus"), "_price", Text(t, n + "Price"));
                 b.onClick.AddPersistentListener(buttons[i], i == 0 ? "Buy" : "BuyStringId");
             }
@@ -195,18 +185,18 @@ namespace Example
             var helpPages = new GameObject[3];
             for (int i = 0; i < 3; i++)
                 helpPages[i] = Text(help.transform, "HelpPage" + (i + 1), "How to play " + (i + 1) + "/3").gameObject;
-            Sets(pager, "_pages", helpPages, "_previousButton", Button(help.transform, "HelpPrev", pager, "Previous").gameObject,
+            B.Sets(pager, "_pages", helpPages, "_previousButton", Button(help.transform, "HelpPrev", pager, "Previous").gameObject,
                 "_nextButton", Button(help.transform, "HelpNext", pager, "Next").gameObject, "_closeButton", Open(help.transform, "HelpClose", start).gameObject);
 
             // Gold shown on every panel.
             Type element = typeof(DataDisplayer).GetNestedType("Element", BindingFlags.NonPublic);
             Array elements = Array.CreateInstance(element, 1);
-            elements.SetValue(Sets(Activator.CreateInstance(element), "_data", SaveManager.DataSet.Gold, "_text", Text(canvas, "Gold")), 0);
+            elements.SetValue(B.Sets(Activator.CreateInstance(element), "_data", SaveManager.DataSet.Gold, "_text", Text(canvas, "Gold")), 0);
             B.Set(canvas.gameObject.AddComponent<DataDisplayer>(), "_elements", elements);
 
             // The message box, outside the panels.
             Transform box = Ui("MessageBox", canvas);
-            Sets(menu, "_setup", Assets.Setup, "_database", Assets.Database, "_levels", levelsUI, "_panels", new[] { start, levels, grid, lobby, shop, help },
+            B.Sets(menu, "_setup", Assets.Setup, "_database", Assets.Database, "_levels", levelsUI, "_panels", new[] { start, levels, grid, lobby, shop, help },
                 "_startPanel", start, "_levelsPanel", levels, "_gridPanel", grid, "_multiplayerPanel", lobby, "_messageBox", box.gameObject, "_messageText", Text(box, "MessageText"));
             Button(box, "MessageClose", menu, "CloseMessage");
             lobby.gameObject.SetActive(false);
@@ -228,7 +218,7 @@ namespace Example
             var mp = l.gameObject.AddComponent<MultiplayerMenu>();
             Transform wait = Ui("Waiting", l, 0, 0, false), names = Ui("NamePanel", l, 0, 0, false), box = Ui("InviteBox", l, 0, 0, false),
                 bet = Ui("Betting", l, 0, 0, false), regions = Ui("Regions", l);
-            var yesNo = Sets(box.gameObject.AddComponent<YesNoBox>(), "_text", Text(box, "InviteText"));
+            var yesNo = B.Sets(box.gameObject.AddComponent<YesNoBox>(), "_text", Text(box, "InviteText"));
             Button(box, "Yes", yesNo, "Yes");
             Button(box, "No", yesNo, "No");
             var group = regions.gameObject.AddComponent<ToggleGroup>();
@@ -239,7 +229,7 @@ namespace Example
                 toggles[i] = B.Toggle(regions, "Region" + codes[i], mp, "Region" + codes[i]);
                 toggles[i].group = group;
             }
-            Sets(mp, "photonPrefab", Assets.PhotonPrefab, "multiplayerSettings", Assets.Multiplayer, "loadingPanel", wait.gameObject,
+            B.Sets(mp, "photonPrefab", Assets.PhotonPrefab, "multiplayerSettings", Assets.Multiplayer, "loadingPanel", wait.gameObject,
                 "spinner", B.Image(wait, "Spinner"), "infoText", Text(wait, "WaitingText"), "gridPanel", grid, "multiplayerRightPanel", setup,
                 "singlePlayerRightPanel", matchMenu, "displayNamePanel", names.gameObject, "displayNameText", Text(l, "DisplayName"),
                 "displayNameErrorText", Text(names, "NameError"), "displayNameInputField", B.Input(names, "NameInput"),
@@ -256,10 +246,10 @@ namespace Example
 
             // Friends: the list (one FriendPanel per PlayFab friend) and the finder.
             Transform friends = Ui("Friends", l, 0, 0, false), finder = Ui("AddFriend", l, 0, 0, false);
-            var viewer = Sets(friends.gameObject.AddComponent<FriendListViewer>(), "friendPrefab", FriendPrefab(),
+            var viewer = B.Sets(friends.gameObject.AddComponent<FriendListViewer>(), "friendPrefab", FriendPrefab(),
                 "contentPanel", (RectTransform)Ui("FriendList", friends), "loadingText", Text(friends, "FriendsLoading", "Loading...").gameObject);
             var find = finder.gameObject.AddComponent<FriendFinder>();
-            Sets(find, "inputField", B.Input(finder, "FriendInput"), "errorMessage", Text(finder, "FriendError"),
+            B.Sets(find, "inputField", B.Input(finder, "FriendInput"), "errorMessage", Text(finder, "FriendError"),
                 "okButton", Button(finder, "FriendOK", find, "OnNicknameEntered"), "viewer", viewer);
             Show(l, "FriendsButton", friends.gameObject, true);
             Show(friends, "CloseFriends", friends.gameObject, false);
@@ -280,11 +270,11 @@ namespace Example
             content.gameObject.AddComponent<VerticalLayoutGroup>();
             var row = (RectTransform)Ui("Row", content);
             row.sizeDelta = new Vector2(400, 60);
-            var entry = Sets(row.gameObject.AddComponent<LeaderboardEntry>(), "nameText", Text(row, "RowName"), "scoreText", Text(row, "RowScore"), "rectTransform", row);
+            var entry = B.Sets(row.gameObject.AddComponent<LeaderboardEntry>(), "nameText", Text(row, "RowName"), "scoreText", Text(row, "RowScore"), "rectTransform", row);
             var scroll = board.gameObject.AddComponent<ScrollRect>();
             scroll.content = content;
             scroll.viewport = viewport;
-            Sets(ui, "entryPrefab", entry, "loading", Text(board, "LeaderboardLoading", "Loading...").gameObject, "contentPanel", content,
+            B.Sets(ui, "entryPrefab", entry, "loading", Text(board, "LeaderboardLoading", "Loading...").gameObject, "contentPanel", content,
                 "global", global, "scrollRect", scroll, "viewoport", viewport);
             Show(l, "LeaderboardButton", board.gameObject, true);
             Show(board, "CloseLeaderboard", board.gameObject, false);
@@ -298,7 +288,7 @@ namespace Example
             {
                 Transform p = Ui("FriendPanel", null);
                 var panel = p.gameObject.AddComponent<FriendPanel>();
-                Sets(panel, "_name", Text(p, "FriendName"), "_pending", Text(p, "Pending", "request sent").gameObject,
+                B.Sets(panel, "_name", Text(p, "FriendName"), "_pending", Text(p, "Pending", "request sent").gameObject,
                     "_online", Text(p, "Online", "online").gameObject, "_invite", Button(p, "Invite", panel, "Invite"));
                 return panel;
             });
@@ -310,7 +300,7 @@ namespace Example
             Transform d = Ui("DebugMenu", null);
             var debug = d.gameObject.AddComponent<DebugMenu>();
             var c = (RectTransform)Ui("DebugContainer", d, -300);
-            Sets(debug, "_container", c, "_maxLeft", -300f, "_maxRight", 0f, "_autoOpenDelta", 20f, "_autoOpenSpeed", 5f, "_minOpenSpeed", 200f,
+            B.Sets(debug, "_container", c, "_maxLeft", -300f, "_maxRight", 0f, "_autoOpenDelta", 20f, "_autoOpenSpeed", 5f, "_minOpenSpeed", 200f,
                 "_unitControlling", B.Toggle(c, "UnitControl", debug, "UnitControl"), "_areaMode", B.Toggle(c, "AreaMode", debug, "AraMode"),
                 "_cloneAmount", Whole(B.Slider(c, "CloneAmount", 0, 20, debug, "CloneAmount")), "_shadows", B.Toggle(c, "Shadows", debug, "Shadows"),
                 "_animators", B.Toggle(c, "Animators", debug, "Animators"), "_targetFrequency", B.Slider(c, "TargetFrequency", 0.1f, 5, debug, "TargetFrequency"),
@@ -336,7 +326,7 @@ namespace Example
             var channels = new AudioSource[3];
             for (int i = 0; i < 3; i++)
                 channels[i] = B.Go("Channel" + (i + 1), a.transform).AddComponent<AudioSource>();
-            return Sets(a.AddComponent<ManagerAudio>(), "_audios", channels, "_priorityChannel", B.Go("PriorityChannel", a.transform).AddComponent<AudioSource>(), "_songs", songs);
+            return B.Sets(a.AddComponent<ManagerAudio>(), "_audios", channels, "_priorityChannel", B.Go("PriorityChannel", a.transform).AddComponent<AudioSource>(), "_songs", songs);
         }
     }
 }

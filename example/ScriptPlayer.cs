@@ -101,8 +101,6 @@ namespace Example
                         Console.WriteLine("  " + u.tag + " " + u.name + ": lives " + u.lives + ", damage " + u.damage + " at " + u.transform.position + (u.Area ? " area " + u.Area.Id : "")
                             + (u.GetComponent<Collider>().enabled ? "" : " (collider off)") + (u.CurrentTarget ? " -> " + u.CurrentTarget.name : ""));
                     break;
-                case "print":
-                    break;
                 case "quit":
                     Application.Quit();
                     break;

@@ -4,8 +4,10 @@ using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
 
-// The PlayFab account of this device: login, display name, friends, and the save data mirrored to
-// the user data and the "Points" statistic (the leaderboard).
+/// <summary>
+/// The PlayFab account of this device: login, display name, friends, and the save data mirrored to
+/// the user data and the "Points" statistic (the leaderboard).
+/// </summary>
 public class PlayFabManager : MonoBehaviour
 {
     #region # SINGLETON #
@@ -122,7 +124,8 @@ public class PlayFabManager : MonoBehaviour
         {
             IsLoggingIn = false;
             IsLoggedIn = true;
-            onPlayfabLogin?.Invoke();
+            if (onPlayfabLogin != null)
+                onPlayfabLogin();
         });
     }
 
@@ -130,7 +133,8 @@ public class PlayFabManager : MonoBehaviour
     {
         LogError(error);
         IsLoggingIn = false;
-        onPlayfabLoginFailed?.Invoke();
+        if (onPlayfabLoginFailed != null)
+            onPlayfabLoginFailed();
     }
 
     // The callback gets null on success, the service's message for a rejected name, "Unknown" otherwise.
@@ -163,7 +167,8 @@ public class PlayFabManager : MonoBehaviour
     {
         onFriendRequestSuccessful = null;
         onFriendRequestFail = null;
-        handler?.Invoke();
+        if (handler != null)
+            handler();
     }
 
     private void RefreshFriends(Action done)

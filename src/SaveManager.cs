@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
 using UnityEngine;
 
 /// <summary>
@@ -30,7 +29,6 @@ public class SaveManager : MonoBehaviour
     #region # DATA #
 
     private const string SaveKey = "SaveData";
-    private static readonly JsonSerializerOptions _json = new JsonSerializerOptions { IncludeFields = true };
 
     private SaveData _data;
     public SaveData Data { get { return _data; } }
@@ -48,8 +46,9 @@ public class SaveManager : MonoBehaviour
         public bool NoAds;
         public Color TeamColor;
         public int[] Upgrades = new int[0];
-        // Written as an ISO date string.
-        public DateTime LastAd;
+        // JsonUtility keeps no DateTime: the last ad is saved as its ticks.
+        public long LastAdTicks;
+        public DateTime LastAd { get { return new DateTime(LastAdTicks); } set { LastAdTicks = value.Ticks; } }
         public List<int> FinishedTutorials = new List<int>();
     }
 
@@ -74,7 +73,7 @@ public class SaveManager : MonoBehaviour
         string json = PlayerPrefs.GetString(SaveKey, string.Empty);
         _data = string.IsNullOrEmpty(json)
             ? new SaveData { TeamColor = _teamColor }
-            : JsonSerializer.Deserialize<SaveData>(json, _json);
+            : JsonUtility.FromJson<SaveData>(json);
 
         // Units added since the last save start at upgrade level 0.
         if (_data.Upgrades.Length < _unitCount)
@@ -83,7 +82,7 @@ public class SaveManager : MonoBehaviour
 
     public void Save()
     {
-        PlayerPrefs.SetString(SaveKey, JsonSerializer.Serialize(_data, _json));
+        PlayerPrefs.SetString(SaveKey, JsonUtility.ToJson(_data));
         PlayerPrefs.Save();
 
         if (OnDataChange != null)

@@ -48,8 +48,6 @@ public class BattleTests : GameTest
 
     static string Name(Component c) => c ? c.name.Replace("(Clone)", "") : "-";
 
-    static bool Shown(string name) => Find<Transform>(name) != null;
-
     string Logged => Log.ToString();
 
     // Each damage call on the units: target, inflicter ("-" for none), lives lost (up to the target's next hit), time

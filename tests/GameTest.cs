@@ -54,6 +54,11 @@ public abstract class GameTest : IDisposable
         return t ? t.GetComponent<T>() : null;
     }
 
+    protected static bool Shown(string name)
+    {
+        return Find<Transform>(name) != null;
+    }
+
     protected static string Text(string name)
     {
         return Find<Text>(name).text;

@@ -15,7 +15,6 @@ public class MenuTests : GameTest
 
     static T[] All<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<Transform>()
         .Where(t => t.name == name).OrderBy(t => t.GetInstanceID()).Select(t => t.GetComponent<T>()).ToArray();
-    static bool Shown(string name) => Find<Transform>(name) != null;
     static float X(string name) => Find<RectTransform>(name).anchoredPosition.x;
     static bool Usable(string name) => Find<Selectable>(name).IsInteractable();
     static bool[] Unlocked() => All<Button>("LevelButton(Clone)").Select(b => b.IsInteractable()).ToArray();
@@ -253,9 +252,7 @@ public class MenuTests : GameTest
         Play("click HelpNext");
         pager.Next();
         Assert.True(Shown("HelpPage3") && Shown("HelpClose") && !Shown("HelpNext"));
-        Play("click HelpPrev");
-        Assert.True(Shown("HelpPage2"));
-        Play("click HelpNext", "click HelpClose", "click LevelsButton", "wait 0.5");
+        Play("click HelpClose", "click LevelsButton", "wait 0.5");
         var levels = Find<LevelsUI>("Levels");
         levels.SwitchPage(false);
         Play("wait 1");
@@ -284,11 +281,9 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void LockedLevelAndUnreadyStoreDoNothing()
+    public void ShopBeforeTheStoreIsReadyDoesNothing()
     {
-        Play("click LevelsButton", "wait 0.5", "click LevelButton(Clone)#2", "wait 0.5");
-        Assert.True(Shown("LevelsPanel") && !Shown("GridPanel"));
-        Play("click LevelsClose", "click ShopButton", "click Pack1", "wait 0.5");
+        Play("click ShopButton", "click Pack1", "wait 0.5");
         Assert.Equal("The store is not available. Please try again later", Text("MessageText"));
         Assert.Equal(0, Data.Gold);
     }

@@ -52,8 +52,6 @@ public class OnlineTests : GameTest
     // Replies come on other threads: frames go on (simulated time) with a short pause each while waiting.
     static bool Net(Func<bool> done, float s = 60) => Until(() => { if (done()) return true; Thread.Sleep(5); return false; }, s);
 
-    static bool Shown(string name) => Find<Transform>(name) != null;
-
     void Lobby(string name = "Alice")
     {
         Play("click MultiplayerButton");
@@ -84,7 +82,7 @@ public class OnlineTests : GameTest
         return b;
     }
 
-    static void Send(PhotonClient b, byte code, object value) => b.RaiseEvent(code, new object[] { int.MinValue, value }, null);
+    static void Send(PhotonClient b, byte code, object value) => b.RaiseEvent(code, new object[] { int.MinValue, value });
 
     object Got(byte code)
     {
@@ -143,7 +141,7 @@ public class OnlineTests : GameTest
     }
 
     static void Kill(PhotonClient b, Character c) =>
-        b.RaiseEvent(0, new object[] { c.photonID, b.Time, 0f, 1000f, c.transform.position, 0f, 0f, 0f, -1 }, null);
+        b.RaiseEvent(0, new object[] { c.photonID, b.Time, 0f, 1000f, c.transform.position, 0f, 0f, 0f, -1 });
 
     [Fact]
     public void J25_LobbyConnectsShowsStatsAsksNameAndSwitchesRegion()

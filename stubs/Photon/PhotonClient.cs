@@ -190,14 +190,10 @@ public class PhotonClient
 
     #region Events, objects and views
 
-    public bool RaiseEvent(byte eventCode, object content, RaiseEventOptions options)
+    // Sent to the other players of the room.
+    public bool RaiseEvent(byte eventCode, object content)
     {
-        var m = new JsonObject { ["op"] = "ev", ["code"] = eventCode, ["data"] = Encode(content) };
-        if (options != null && options.TargetActors != null)
-            m["to"] = new JsonArray(options.TargetActors.Select(a => (JsonNode)a).ToArray());
-        else if (options != null && options.Receivers == ReceiverGroup.All)
-            m["to"] = "all";
-        return Room != null && Send(m);
+        return Room != null && Send(new JsonObject { ["op"] = "ev", ["code"] = eventCode, ["data"] = Encode(content) });
     }
 
     public GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation)
@@ -213,8 +209,6 @@ public class PhotonClient
         Send(new JsonObject { ["op"] = "inst", ["prefab"] = prefabName, ["view"] = id, ["pos"] = Encode(position), ["rot"] = Encode(rotation) });
         return id;
     }
-
-    public void SendView(int viewId, object[] values) => SendView(viewId, Encode(values));
 
     void SendView(int viewId, JsonNode data) =>
         Send(new JsonObject { ["op"] = "view", ["view"] = viewId, ["data"] = data });

@@ -50,7 +50,7 @@ public static class PhotonNetwork
 
     public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
     {
-        return Client.RaiseEvent(eventCode, eventContent, options);
+        return Client.RaiseEvent(eventCode, eventContent);
     }
 
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
@@ -62,8 +62,6 @@ public static class PhotonNetwork
 public enum CloudRegionCode { eu, us, none }
 
 public enum ViewSynchronization { Off, UnreliableOnChange }
-
-public enum ReceiverGroup { Others, All }
 
 public class AuthenticationValues
 {
@@ -77,8 +75,6 @@ public class RaiseEventOptions
     public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 
     public byte SequenceChannel;
-    public ReceiverGroup Receivers;
-    public int[] TargetActors;
 }
 
 public class RoomOptions

@@ -153,15 +153,8 @@ public class RelayServer
             case "ev":
             case "inst":
             case "view":
-                if (p.Room == null)
-                    break;
-                // "to": null = the others, "all", or an array of actor numbers.
-                var to = m["to"];
-                m.Remove("to");
-                var players = p.Room.Players;
-                Relay(p, m, to == null ? players.Where(x => x != p)
-                    : to is JsonArray ids ? players.Where(x => ids.Any(id => (int)id == x.Actor))
-                    : players);
+                if (p.Room != null)
+                    Relay(p, m, p.Room.Players.Where(x => x != p));
                 break;
             case "friends":
                 var list = new JsonArray();

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP: a store that initialises and declines every payment, unless a test sets TestPays.
+// Stand-in for Unity IAP: a store that initialises and declines every payment.
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
@@ -26,9 +26,6 @@ namespace UnityEngine.Purchasing
 
     public class StandardPurchasingModule
     {
-        // Set only by a test: purchases then reach ProcessPurchase instead of failing.
-        public static bool TestPays;
-
         public static StandardPurchasingModule Instance() => new StandardPurchasingModule();
     }
 
@@ -68,7 +65,6 @@ namespace UnityEngine.Purchasing
     public class PurchaseEventArgs
     {
         public Product purchasedProduct { get; }
-        internal PurchaseEventArgs(Product product) { purchasedProduct = product; }
     }
 
     public static class UnityPurchasing
@@ -85,11 +81,8 @@ namespace UnityEngine.Purchasing
             public ProductCollection products { get; }
             public Store(IStoreListener listener, ProductCollection products) { _listener = listener; this.products = products; }
 
-            public void InitiatePurchase(Product product) => EngineHost.Post(() =>
-            {
-                if (StandardPurchasingModule.TestPays) _listener.ProcessPurchase(new PurchaseEventArgs(product));
-                else _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-            });
+            public void InitiatePurchase(Product product) =>
+                EngineHost.Post(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
         }
     }
 }

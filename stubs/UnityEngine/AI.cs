@@ -10,7 +10,6 @@ namespace UnityEngine.AI
 
     public static class NavMesh
     {
-        public const int AllAreas = -1;
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0, sourcePosition.z), normal = Vector3.up, distance = System.Math.Abs(sourcePosition.y), hit = true };
@@ -25,11 +24,6 @@ namespace UnityEngine.AI
         Vector3 _destination;
         bool _hasPath, _stopped;
         public Vector3 velocity { get; private set; }
-        public bool isStopped { get => _stopped; set { if (Active) _stopped = value; } }
-        public bool hasPath => _hasPath;
-        public bool pathPending => false;
-        public Vector3 destination { get => _destination; set => SetDestination(value); }
-        public float remainingDistance => _hasPath ? Flat(_destination - transform.position).magnitude : 0;
         public Vector3 nextPosition { get => transform.position; set { if (Active) transform.position = Flat(value); } }
         bool Active => enabled && gameObject.activeInHierarchy;
         static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
@@ -41,17 +35,9 @@ namespace UnityEngine.AI
             _hasPath = true;
             return true;
         }
-        public void Stop() => isStopped = true;
-        public void Resume() => isStopped = false;
-        public void ResetPath() { if (Active) _hasPath = false; }
+        public void Stop() { if (Active) _stopped = true; }
+        public void Resume() { if (Active) _stopped = false; }
         public void Move(Vector3 offset) { if (Active) transform.position = Flat(transform.position + offset); }
-        public bool Warp(Vector3 pos)
-        {
-            if (!Active) return false;
-            transform.position = Flat(pos);
-            _hasPath = false;
-            return true;
-        }
 
         internal override void EngineUpdate()
         {

@@ -14,8 +14,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1, pitch = 1;
-        public bool loop, mute;
+        public bool loop;
         bool _playing;
         float _start;
         public void Play() { _playing = true; _start = Time.unscaledTime; }

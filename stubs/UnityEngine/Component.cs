@@ -1,4 +1,4 @@
-// Stand-in for Unity's Component, Behaviour and MonoBehaviour: lifecycle messages found by name, coroutines, Invoke.
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour: lifecycle messages found by name, coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,14 +17,11 @@ public class Component : Object
     public bool CompareTag(string tag) => _go.CompareTag(tag);
 
     public T GetComponent<T>() => _go.GetComponent<T>();
-    public Component GetComponent(Type type) => _go.GetComponent(type);
     public T[] GetComponents<T>() => _go.GetComponents<T>();
     public Component[] GetComponents(Type type) => _go.GetComponents(type);
     public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
     public T GetComponentInParent<T>() => _go.GetComponentInParent<T>();
-    public void SendMessage(string methodName, SendMessageOptions options) => _go.SendMessage(methodName, options);
-    public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => _go.SendMessage(methodName, value, options);
 
     // Per-frame work of engine components, called on live ones by the player loop.
     internal virtual void EngineUpdate() { }
@@ -80,7 +77,6 @@ public class Behaviour : Component
         get => _enabled;
         set { if (_enabled != value) { _enabled = value; EngineSync(); } }
     }
-    public bool isActiveAndEnabled => _enabled && _go.activeInHierarchy;
     internal override bool EngineEnabled => _enabled;
 }
 
@@ -129,15 +125,6 @@ public class MonoBehaviour : Behaviour
         return c;
     }
 
-    public void StopCoroutine(Coroutine routine) => routine?.Stop();
-
-    public void StopCoroutine(IEnumerator routine)
-    {
-        if (_routines != null)
-            foreach (Coroutine c in _routines)
-                if (c._routine == routine) c.Stop();
-    }
-
     public void StopAllCoroutines()
     {
         if (_routines == null) return;
@@ -147,8 +134,8 @@ public class MonoBehaviour : Behaviour
     #endregion
 
     #region Invoke
-    public void Invoke(string methodName, float time) => EngineHost._invokes.Add((this, methodName, Time._time + time));
-    public void CancelInvoke() => EngineHost._invokes.RemoveAll(i => i.owner == this);
+    // Nothing calls Invoke, so there is nothing to cancel.
+    public void CancelInvoke() { }
     #endregion
 }
 
@@ -173,8 +160,7 @@ internal sealed class EngineType
             || t.GetMethod("EngineLateUpdate", nonPublic).DeclaringType != typeof(Component));
         var req = new List<Type>();
         foreach (RequireComponent r in t.GetCustomAttributes<RequireComponent>(true))
-            foreach (Type rt in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                if (rt != null) req.Add(rt);
+            req.Add(r.m_Type0);
         Required = req.ToArray();
     }
 

@@ -12,7 +12,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public Vector2 position, delta, pressPosition;
+        public Vector2 delta;
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }

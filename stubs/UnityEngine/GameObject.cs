@@ -13,8 +13,6 @@ public sealed class GameObject : Object
     internal SceneState _scene;
     string _tag = "Untagged";
 
-    public GameObject() : this("New Game Object") { }
-
     // A RectTransform in the list replaces the Transform.
     public GameObject(string name, params Type[] components)
     {
@@ -40,7 +38,6 @@ public sealed class GameObject : Object
     public string tag { get => _tag; set => _tag = value; }
     public int layer { get; set; }
     public bool CompareTag(string tag) => _tag == tag;
-    public Scene scene => new Scene(_scene);
 
     #region Activation
     public bool activeSelf => _activeSelf;
@@ -199,8 +196,6 @@ public sealed class GameObject : Object
     #endregion
 
     #region Messages
-    public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
     // Calls the method on every MonoBehaviour of this object (disabled ones too, as Unity).
     public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
     {
@@ -240,7 +235,6 @@ public sealed class GameObject : Object
         return true;
     }
 
-    public static GameObject FindWithTag(string tag) { var l = FindGameObjectsWithTag(tag); return l.Length > 0 ? l[0] : null; }
     public static GameObject[] FindGameObjectsWithTag(string tag) =>
         EngineHost._objects.FindAll(g => !g._destroyed && g._activeInHierarchy && g._tag == tag).ToArray();
     #endregion

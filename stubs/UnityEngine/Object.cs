@@ -40,12 +40,10 @@ public class Object
     #region Instantiate
     public static Object Instantiate(Object original) => Clone(original, null, true, false, default, default);
     public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, false, default, default);
-    public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, false, default, default);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, true, position, rotation);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, true, position, rotation);
     public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
     public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-    public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Instantiate((Object)original, parent, instantiateInWorldSpace);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
@@ -117,7 +115,6 @@ public class Object
         for (int i = 0; i < r.Length; i++) r[i] = (T)l[i];
         return r;
     }
-    public static Object[] FindObjectsOfType(Type type) => Find(type, false).ToArray();
 
     // Components (or GameObjects) of active scene objects; assets are never found.
     static List<Object> Find(Type type, bool first)

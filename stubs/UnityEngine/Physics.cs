@@ -1,10 +1,10 @@
-// Stand-in for Unity's physics: box/sphere colliders as world boxes, rigidbodies, ray/sphere casts, overlaps and trigger events.
+// Stand-in for Unity's physics: box colliders as world boxes, rigidbodies, ray/sphere casts, overlaps and trigger events.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2 }
 
     public class PhysicMaterial : Object { }
 
@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         public bool enabled = true, isTrigger;
         public PhysicMaterial sharedMaterial;
-        public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal virtual Vector3 LocalHalfSize => Vector3.zero;
         // World AABB of the (possibly rotated and scaled) local box.
@@ -38,14 +36,6 @@ namespace UnityEngine
         internal override Vector3 LocalHalfSize => size * 0.5f;
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override Vector3 LocalCenter => center;
-        internal override Vector3 LocalHalfSize => Vector3.one * radius;
-    }
-
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
@@ -55,7 +45,6 @@ namespace UnityEngine
         Vector3 Change(Vector3 f, ForceMode mode) => isKinematic ? Vector3.zero : mode switch
         {
             ForceMode.Force => f * (Time.fixedDeltaTime / mass),
-            ForceMode.Acceleration => f * Time.fixedDeltaTime,
             ForceMode.Impulse => f / mass,
             _ => f
         };
@@ -71,7 +60,6 @@ namespace UnityEngine
             dir = dir.sqrMagnitude > 0 ? dir.normalized : Vector3.up;
             AddForce(dir * (force * (radius > 0 ? 1 - dist / radius : 1)), mode);
         }
-        public void MovePosition(Vector3 p) => transform.position = p;
 
         internal override void EngineFixedUpdate()
         {
@@ -92,13 +80,11 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
-        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
     }
 
     public struct ContactPoint
     {
-        public Vector3 point, normal;
+        public Vector3 point;
     }
 
     public class Collision
@@ -108,7 +94,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = -5, AllLayers = -1;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static readonly int[] _ignore = new int[32];
         static HashSet<(Collider, Collider)> _pairs = new HashSet<(Collider, Collider)>();
@@ -164,10 +150,8 @@ namespace UnityEngine
 
         static bool First(List<RaycastHit> l, out RaycastHit hit) { hit = l.Count > 0 ? l[0] : default; return l.Count > 0; }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(origin, direction, out _, maxDistance, layerMask);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => First(Cast(origin, direction, 0, maxDistance, layerMask, false), out hit);
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => First(Cast(origin, direction, radius, maxDistance, layerMask, false), out hit);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Cast(origin, direction, radius, maxDistance, layerMask, true).ToArray();
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>

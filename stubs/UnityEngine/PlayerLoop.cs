@@ -23,7 +23,6 @@ public static class EngineHost
     static readonly List<Component> _hooked = new List<Component>();                    // ...overriding an Engine* hook
     internal static readonly List<MonoBehaviour> _pendingStart = new List<MonoBehaviour>();
     internal static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-    internal static readonly List<(MonoBehaviour owner, string method, double at)> _invokes = new List<(MonoBehaviour, string, double)>();
     static readonly List<(Object obj, double at)> _destroys = new List<(Object, double)>();
     static readonly List<Object> _due = new List<Object>();
     internal static bool _dirty;
@@ -185,14 +184,6 @@ public static class EngineHost
         if (endOfFrame) _eofTick++;
         for (int i = 0, n = _coroutines.Count; i < n; i++)
             if (_coroutines[i].Ready(endOfFrame)) _coroutines[i].Step();
-        if (endOfFrame) return;
-        for (int i = 0; i < _invokes.Count; i++)
-        {
-            var (m, method, at) = _invokes[i];
-            if (at > Time._time + 1e-6) continue;
-            _invokes.RemoveAt(i--);
-            if (!m._destroyed) EngineType.Call(m, m.Info.Method(method, 0));
-        }
     }
 
     static void Destroys()
@@ -215,7 +206,7 @@ public static class EngineHost
             if (!g._destroyed && g._transform._parent is null) Object.DestroyNow(g);
         foreach (Coroutine c in _coroutines) c.Stop();
         _objects.Clear(); _registered.Clear(); _behaviours.Clear(); _hooked.Clear(); _pendingStart.Clear();
-        _coroutines.Clear(); _invokes.Clear(); _destroys.Clear();
+        _coroutines.Clear(); _destroys.Clear();
         while (_posted.TryDequeue(out _)) { }
         _dirty = false;
         QuitRequested = false;

@@ -39,16 +39,12 @@ namespace UnityEngine
     public class Texture : Object
     {
         [SerializeField] protected int _width, _height;
-        public int width => _width;
-        public int height => _height;
     }
 
     public class Texture2D : Texture
     {
         [SerializeField] Color[] _pixels;
         public Texture2D(int width, int height) { _width = width; _height = height; _pixels = new Color[width * height]; }
-        public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, _height - 1) * _width + Mathf.Clamp(x, 0, _width - 1)];
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < _width && y < _height) _pixels[y * _width + x] = c; }
         public Color[] GetPixels() => (Color[])_pixels.Clone();
         public Color[] GetPixels(int x, int y, int w, int h)
         {
@@ -58,10 +54,6 @@ namespace UnityEngine
         }
         public Color32[] GetPixels32() => Array.ConvertAll(_pixels, c => (Color32)c);
         public void SetPixels(Color[] colors) => Array.Copy(colors, _pixels, _pixels.Length);
-        public void SetPixels(int x, int y, int w, int h, Color[] colors)
-        {
-            for (int j = 0; j < h; j++) Array.Copy(colors, j * w, _pixels, (y + j) * _width + x, w);
-        }
         public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         internal override Object EngineClone() => new Texture2D(_width, _height) { _pixels = GetPixels() };
@@ -138,7 +130,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000;
+        public float fieldOfView = 60, nearClipPlane = 0.3f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
         public float aspect => (float)Screen.width / Screen.height;
         public static Camera main => EngineHost.Live<Camera>().Find(c => c.CompareTag("MainCamera"));

@@ -1,9 +1,10 @@
-// Stand-in for Unity's runtime services: Time, Input (fed by the host), Screen, Application, PlayerPrefs, Debug, Resources.
+// Stand-in for Unity's runtime services: Time, Input (fed by the host), Screen, Application, PlayerPrefs, JsonUtility, Debug, Resources.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
-using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEngine;
 
@@ -21,7 +22,6 @@ public static class Time
     public static float time => (float)_time;
     public static float unscaledTime => (float)_unscaled;
     public static float realtimeSinceStartup => (float)_unscaled;
-    public static int frameCount => _frameCount;
 
     internal static void EngineReset()
     {
@@ -38,16 +38,14 @@ public static class Input
 {
     static readonly bool[] _mouse = new bool[3], _mouseDown = new bool[3], _mouseUp = new bool[3];
     static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
-    static readonly HashSet<string> _buttons = new HashSet<string>(), _down = new HashSet<string>(), _up = new HashSet<string>();
+    static readonly HashSet<string> _buttons = new HashSet<string>(), _down = new HashSet<string>();
 
     public static Vector3 mousePosition { get; set; }
-    public static bool GetMouseButton(int button) => _mouse[button];
     public static bool GetMouseButtonDown(int button) => _mouseDown[button];
     public static bool GetMouseButtonUp(int button) => _mouseUp[button];
     public static float GetAxis(string axisName) => _axes.TryGetValue(axisName, out float v) ? v : 0f;
     public static bool GetButton(string buttonName) => _buttons.Contains(buttonName);
     public static bool GetButtonDown(string buttonName) => _down.Contains(buttonName);
-    public static bool GetButtonUp(string buttonName) => _up.Contains(buttonName);
 
     public static void SetMouseButton(int button, bool down)
     {
@@ -60,7 +58,8 @@ public static class Input
 
     public static void SetButton(string name, bool down)
     {
-        if (down ? _buttons.Add(name) : _buttons.Remove(name)) (down ? _down : _up).Add(name);
+        if (!down) _buttons.Remove(name);
+        else if (_buttons.Add(name)) _down.Add(name);
     }
 
     internal static void EngineEndFrame()
@@ -68,7 +67,6 @@ public static class Input
         Array.Clear(_mouseDown);
         Array.Clear(_mouseUp);
         _down.Clear();
-        _up.Clear();
     }
 
     internal static void EngineReset()
@@ -83,20 +81,19 @@ public static class Input
 
 public struct Resolution
 {
-    public int width, height, refreshRate;
+    public int width, height;
 }
 
 public static class Screen
 {
     public static int width { get; private set; } = 1280;
     public static int height { get; private set; } = 720;
-    public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+    public static Resolution currentResolution => new Resolution { width = width, height = height };
     public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
 }
 
 public static class Application
 {
-    public static bool isPlaying => true;
     public static int targetFrameRate { get; set; } = -1;
 
     // Env UNITY_DATA_PATH, default ./UserData; created on demand as Unity guarantees it exists.
@@ -120,18 +117,10 @@ public static class Application
 // Written through to PlayerPrefs.json in persistentDataPath on every change.
 public static class PlayerPrefs
 {
-    sealed class Store
-    {
-        public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-        public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
-        public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
-    }
-
-    static readonly JsonSerializerOptions _json = new JsonSerializerOptions { NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals };
-    static Store _store;
+    static Dictionary<string, string> _store;
     static string _file;
 
-    static Store S
+    static Dictionary<string, string> S
     {
         get
         {
@@ -139,36 +128,35 @@ public static class PlayerPrefs
             if (f != _file)
             {
                 _file = f;
-                _store = File.Exists(f) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(f), _json) : new Store();
+                _store = File.Exists(f) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(f)) : new Dictionary<string, string>();
             }
             return _store;
         }
     }
 
-    public static int GetInt(string key, int defaultValue = 0) => S.Ints.TryGetValue(key, out int v) ? v : defaultValue;
-    public static float GetFloat(string key, float defaultValue = 0f) => S.Floats.TryGetValue(key, out float v) ? v : defaultValue;
-    public static string GetString(string key, string defaultValue = "") => S.Strings.TryGetValue(key, out string v) ? v : defaultValue;
-    public static void SetInt(string key, int value) { Remove(key); S.Ints[key] = value; Save(); }
-    public static void SetFloat(string key, float value) { Remove(key); S.Floats[key] = value; Save(); }
-    public static void SetString(string key, string value) { Remove(key); S.Strings[key] = value; Save(); }
-    public static bool HasKey(string key) => S.Ints.ContainsKey(key) || S.Floats.ContainsKey(key) || S.Strings.ContainsKey(key);
+    public static string GetString(string key, string defaultValue = "") => S.TryGetValue(key, out string v) ? v : defaultValue;
+    public static void SetString(string key, string value) { S[key] = value; Save(); }
+    public static bool HasKey(string key) => S.ContainsKey(key);
+    public static void Save() => File.WriteAllText(_file, JsonSerializer.Serialize(S));
+}
 
-    static bool Remove(string key) => S.Ints.Remove(key) | S.Floats.Remove(key) | S.Strings.Remove(key);
-    public static void DeleteKey(string key) { if (Remove(key)) Save(); }
-
-    public static void DeleteAll()
+// Unity's JsonUtility: the public fields of a [Serializable] class, no properties; handed on to System.Text.Json.
+public static class JsonUtility
+{
+    static readonly JsonSerializerOptions _json = new JsonSerializerOptions
     {
-        S.Ints.Clear();
-        S.Floats.Clear();
-        S.Strings.Clear();
-        Save();
+        IncludeFields = true,
+        TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { FieldsOnly } }
+    };
+
+    static void FieldsOnly(JsonTypeInfo type)
+    {
+        for (int i = type.Properties.Count - 1; i >= 0; i--)
+            if (!(type.Properties[i].AttributeProvider is FieldInfo)) type.Properties.RemoveAt(i);
     }
 
-    public static void Save()
-    {
-        Store s = S;
-        File.WriteAllText(_file, JsonSerializer.Serialize(s, _json));
-    }
+    public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), _json);
+    public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, _json);
 }
 
 public static class Debug
@@ -179,7 +167,6 @@ public static class Debug
     public static void LogError(object message, Object context = null) => Console.WriteLine("Error: " + Text(message));
     public static void LogException(Exception exception, Object context = null) => Console.WriteLine("Error: " + exception);
     public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
-    public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
 }
 
 // Serves what the host registered under each path (case-insensitive, no extension).

@@ -20,7 +20,6 @@ public struct Scene
 
     public string name => _s?.name;
     public bool isLoaded => _s != null && _s.loaded;
-    public bool IsValid() => _s != null;
 
     public GameObject[] GetRootGameObjects()
     {

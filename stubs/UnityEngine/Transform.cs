@@ -65,7 +65,6 @@ public class Transform : Component, IEnumerable
 
     static float Div(float a, float b) => b == 0 ? 0 : a / b;
     public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
     public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
         position += relativeTo == Space.World ? translation : TransformDirection(translation);
@@ -76,7 +75,6 @@ public class Transform : Component, IEnumerable
         else rotation = Quaternion.Euler(eulers) * rotation;
     }
 
-    public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
     public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
     public void LookAt(Vector3 worldPosition, Vector3 worldUp)
     {
@@ -90,20 +88,6 @@ public class Transform : Component, IEnumerable
     public Transform root { get { Transform t = this; while (t._parent is not null) t = t._parent; return t; } }
     public int childCount => _children.Count;
     public Transform GetChild(int index) => _children[index];
-
-    // A direct child by name (inactive ones too); "a/b" walks down.
-    public Transform Find(string n)
-    {
-        int slash = n.IndexOf('/');
-        string first = slash < 0 ? n : n.Substring(0, slash);
-        foreach (Transform c in _children)
-            if (c._go._name == first)
-            {
-                Transform r = slash < 0 ? c : c.Find(n.Substring(slash + 1));
-                if (r is not null) return r;
-            }
-        return null;
-    }
 
     public void SetParent(Transform p) => SetParent(p, true);
 
@@ -148,7 +132,6 @@ public sealed class RectTransform : Transform
         set => _localPosition = new Vector3(value.x, value.y, _localPosition.z);
     }
     public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
-    public Vector2 pivot { get => _pivot; set => _pivot = value; }
     public Rect rect => new Rect(-_pivot.x * _sizeDelta.x, -_pivot.y * _sizeDelta.y, _sizeDelta.x, _sizeDelta.y);
 
     internal override void EngineCopyFrom(Transform t)

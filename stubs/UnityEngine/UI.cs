@@ -10,7 +10,7 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool interactable = true, blocksRaycasts = true;
     }
 
     public static class RectTransformUtility
@@ -31,7 +31,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
@@ -60,7 +59,7 @@ namespace UnityEngine.UI
 
         public bool IsInteractable() { return interactable && GroupsAllow(false); }
 
-        // Walks the parent CanvasGroups up to one that ignores its parents.
+        // Walks the parent CanvasGroups.
         protected bool GroupsAllow(bool raycast)
         {
             for (Transform t = transform; t != null; t = t.parent)
@@ -70,8 +69,6 @@ namespace UnityEngine.UI
                     continue;
                 if (!(raycast ? g.blocksRaycasts : g.interactable))
                     return false;
-                if (g.ignoreParentGroups)
-                    break;
             }
             return true;
         }
@@ -173,7 +170,7 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content, viewport;
-        public float verticalNormalizedPosition, horizontalNormalizedPosition;
+        public float verticalNormalizedPosition;
     }
 
     // Places the active children one after the other (x for horizontal, -y for vertical) from 0.

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEvents: runtime listeners plus the editor's persistent (serialized) wiring.
+// Stand-in for Unity's UnityEvents: the editor's persistent (serialized) wiring.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,9 +6,6 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     [Serializable]
     public class PersistentCall
     {
@@ -55,32 +52,18 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        UnityAction _listeners;
-
-        public void AddListener(UnityAction call) { _listeners += call; }
-        public void RemoveListener(UnityAction call) { _listeners -= call; }
-        public void RemoveAllListeners() { _listeners = null; }
-
         public void Invoke()
         {
             InvokePersistent(null, false);
-            _listeners?.Invoke();
         }
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        UnityAction<T0> _listeners;
-
-        public void AddListener(UnityAction<T0> call) { _listeners += call; }
-        public void RemoveListener(UnityAction<T0> call) { _listeners -= call; }
-        public void RemoveAllListeners() { _listeners = null; }
-
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0, true);
-            _listeners?.Invoke(arg0);
         }
     }
 }
