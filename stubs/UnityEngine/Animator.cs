@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: parameters held as state (no state machine).
+// Stand-in for Unity's Animator: bools and triggers held as state (no state machine).
 using System.Collections.Generic;
 
 namespace UnityEngine.Experimental.Director
@@ -26,8 +26,8 @@ namespace UnityEngine
         }
         public void SetBool(int id, bool v) => _params[id] = v;
         public bool GetBool(string name) => _params.TryGetValue(StringToHash(name), out object v) && v is true;
-        public void SetFloat(int id, float v) => _params[id] = v;
-        public void SetInteger(int id, int v) => _params[id] = v;
+        public void SetFloat(int id, float v) { }
+        public void SetInteger(int id, int v) { }
         // A trigger stays set (nothing consumes it); read it with GetBool.
         public void SetTrigger(int id) => _params[id] = true;
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
