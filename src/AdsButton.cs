@@ -72,6 +72,8 @@ public class AdsButton : MonoBehaviour {
 			// For example, a 300 s limit with 120 s elapsed gives _timeLeft 180, shown as 3:00 and
 			// counted down in Update.
 			_timeLeft = adsTimeLimit - (float)time;
+		} else {
+			_timeLeft = 0f;
 		}
 
 		if (canShowAd) {
@@ -151,14 +153,14 @@ public class AdsButton : MonoBehaviour {
     {
         if (_timeLeft > 0f)
         {
-            _timeLeft -= Time.deltaTime;
+            _timeLeft = Mathf.Max(_timeLeft - Time.deltaTime, 0f);
             // For example, 125.4 s gives minutes 2 and seconds 5, shown as "2:05".
             int minutes = Mathf.FloorToInt(_timeLeft / 60F);
             int seconds = Mathf.FloorToInt(_timeLeft - minutes * 60);
             string niceTime = string.Format("{0:0}:{1:00}", minutes, seconds);
             _rewardText.text = niceTime;
 
-            // Once the countdown crosses zero, Refresh re-enables the button if an ad is ready.
+            // Once the countdown reaches zero, Refresh re-enables the button if an ad is ready.
             if (_timeLeft <= 0f)
             {
                 Refresh();

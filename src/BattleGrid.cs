@@ -210,6 +210,7 @@ public class BattleGrid : MonoBehaviour
                 image.SetPixels(pixels);
                 image.Apply();
                 Color32 average = AverageColorFromTexture(image);
+                Destroy(image);
                 
                 Manager.Instance.SetTeamColor(_gridData.Team, average);
             }
@@ -352,7 +353,7 @@ public class BattleGrid : MonoBehaviour
             character.attackTag = set.EnemyTag;
             character.gameObject.layer = set.AllyUnitLayer.LayerIndex;
 
-            var damageArea = GetComponentInChildren<DamageArea>();
+            var damageArea = character.GetComponentInChildren<DamageArea>();
             if (damageArea)
             {
                 damageArea.gameObject.layer = set.AllyDamageLayer.LayerIndex;
@@ -415,7 +416,7 @@ public class BattleGrid : MonoBehaviour
                 archer.TargetsLayer = set.EnemyTargetLayer;
             }
 
-            var damageArea = archer.DamageArea;
+            var damageArea = archer ? archer.DamageArea : null;
             if (damageArea)
             {
                 damageArea.gameObject.layer = set.EnemyDamageLayer.LayerIndex;

@@ -787,7 +787,7 @@ public class Character : MonoBehaviour, IPunObservable {
             {
                 _rideLayerIndex = _animator.GetLayerIndex(_rideLayer);
             }
-            if (Archer.AttackCharge > 0)
+            if (Archer && Archer.AttackCharge > 0)
             {
                 _ChargeAttackHash = Animator.StringToHash(_ChargeAttack);
                 _Charged_AttackHash = Animator.StringToHash(_Charged_Attack);
@@ -1305,11 +1305,11 @@ public class Character : MonoBehaviour, IPunObservable {
                 ogOrigin.y = actualPos.y;
                 _knockBack += (actualPos - ogOrigin).normalized * newKnockBack;
                 _isKnockedBack = true;
-                if (_personalKnockbackAnimation)
+                if (_personalKnockbackAnimation && _animator)
                 {
                     _animator.SetBool(_KnockBack_SHash, true);
                 }
-                else
+                else if (_animator)
                 {
                     _animator.SetBool(_KnockBackHash, true);
                 }
@@ -2181,14 +2181,14 @@ public class Character : MonoBehaviour, IPunObservable {
                     if (!isFirstUpdate && PhotonManager.Instance != null && PhotonNetwork.room.PlayerCount > 1)
                     {
                         object[] data;
-                        if (_nearestEnemy != null)
+                        if (newNearestCharacter != null)
                         {
                             data = new object[5];
                             data[0] = photonID;
                             data[1] = PhotonNetwork.time;
                             data[2] = networkdelay;
                             data[3] = -1;
-                            data[4] = _nearestEnemy.photonID;
+                            data[4] = newNearestCharacter.photonID;
                         }
                         else
                         {
@@ -2281,11 +2281,11 @@ public class Character : MonoBehaviour, IPunObservable {
             {
                 _isKnockedBack = false;
                 MoveFeedback(false);
-                if (_personalKnockbackAnimation)
+                if (_personalKnockbackAnimation && _animator)
                 {
                     _animator.SetBool(_KnockBack_SHash, false);
                 }
-                else
+                else if (_animator)
                 {
                     _animator.SetBool(_KnockBackHash, false);
                 }

@@ -33,18 +33,14 @@ public class DataDisplayer : MonoBehaviour
         Refresh();
     }
 
+    private void OnDestroy()
+    {
+        SaveManager.Instance.OnDataChange -= Refresh;
+    }
+
     private void Refresh()
     {
-        // The "#,###" format renders zero as an empty string, so values of zero or below keep this
-        // "0" instead.
-        string saveString = "0";
-        int saveValue = SaveManager.Instance.GetData(SaveManager.DataSet.Gold);
-        if (saveValue > 0)
-        {
-            saveString = SaveManager.Instance.GetData(SaveManager.DataSet.Gold).ToString("#,###");
-        }
-
-        // Every text gets the same Gold value, whatever each element's Data is set to.
+        // Each text shows its element's own Data.
         for (int i = 0; i < _elements.Length; i++)
         {
             Element element = _elements[i];
@@ -52,6 +48,14 @@ public class DataDisplayer : MonoBehaviour
             {
                 if (element.Text)
                 {
+                    // The "#,###" format renders zero as an empty string, so values of zero or
+                    // below keep this "0" instead.
+                    string saveString = "0";
+                    int saveValue = SaveManager.Instance.GetData(element.Data);
+                    if (saveValue > 0)
+                    {
+                        saveString = saveValue.ToString("#,###");
+                    }
                     element.Text.text = saveString;
                 }
             }

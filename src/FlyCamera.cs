@@ -104,8 +104,10 @@ public class FlyCamera : MonoBehaviour {
 	{
 		Vector3 forward = transform.forward * CF2Input.GetAxis("Vertical") * FlySpeed;
 		Vector3 right = transform.right * CF2Input.GetAxis("Horizontal") * FlySpeed;
-		velocity = forward + right;
+		// The push set by OnCollisionStay is added to the input once, then spent.
+		velocity += forward + right;
 		transform.position += velocity * Time.smoothDeltaTime;
+		velocity = Vector3.zero;
 	}
 
 	private void GetInput()

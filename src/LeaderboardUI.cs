@@ -27,7 +27,7 @@ public class LeaderboardUI : MonoBehaviour
   private bool fetchedPlayer = false;
 
   public Color otherPlayersColor = Color.white;
-  public Color playerColor = new Color(89f, 46f, 0f);
+  public Color playerColor = new Color(89f / 255f, 46f / 255f, 0f);
 
   private List<PlayerLeaderboardEntry> globalLeaderboard;
   private List<PlayerLeaderboardEntry> playerLeaderboard;
@@ -148,8 +148,8 @@ public class LeaderboardUI : MonoBehaviour
       var entry = entries[i];
       var data = leaderboard[i];
 
-      // Numbering is list position plus one, so the around-player view also starts at 1.
-      entry.nameText.text = (i+1) + ". " + data.DisplayName;
+      // Numbering is the board position plus one, so the around-player view shows real ranks.
+      entry.nameText.text = (data.Position+1) + ". " + data.DisplayName;
       entry.scoreText.text = data.StatValue.ToString();
       entries[i].gameObject.SetActive(true);
 

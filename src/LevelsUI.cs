@@ -60,6 +60,8 @@ public class LevelsUI : MonoBehaviour
     {
         Setup();
         Refresh();
+        // The first OnEnable came before Setup, so the first measure starts here.
+        StartCoroutine(measureDistances());
     }
 
     void OnEnable()

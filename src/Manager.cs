@@ -513,7 +513,10 @@ public class Manager : MonoBehaviour
                     SkinnedMeshRenderer[] renderers = _enemies[i].GetComponentsInChildren<SkinnedMeshRenderer>();
                     for (int j = 0; j < renderers.Length; j++)
                     {
-                        toDelete2.Add(renderers[j].gameObject);
+                        if (renderers[j].enabled)
+                        {
+                            toDelete2.Add(renderers[j].gameObject);
+                        }
                     }
                     MeshFilter[] filters = _enemies[i].GetComponentsInChildren<MeshFilter>();
                     for (int j = 0; j < filters.Length; j++)
@@ -1513,7 +1516,8 @@ public class Manager : MonoBehaviour
                     }
                 }
             }
-            if (victory)
+            // Both sides wiped out at once is a defeat here, paid once.
+            else if (victory)
             {
                 if (!VictoryMenu.activeSelf)
                 {

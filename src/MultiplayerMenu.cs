@@ -140,6 +140,7 @@ public class MultiplayerMenu : MonoBehaviour
 
         PlayFabManager.Instance.onPlayfabLogin -= OnPlayfabLogin;
         PlayFabManager.Instance.onPlayfabLoginFailed -= OnPlayfabLoginFailed;
+        SaveManager.Instance.OnDataChange -= SaveManager_OnDataChange;
 
         if (PhotonManager.Instance != null)
         {

@@ -161,14 +161,15 @@ public class MultiplayerRightPanel : MonoBehaviour {
 
     void Instance_onReadyPressedByBoth()
     {
+        // This cancels the pending timeout disconnect.
+        StopAllCoroutines();
+
         // sentFinal ensures final data is sent once, whether this handler or the timeout triggers
         // it.
         if(!sentFinal)
         {
             overlay.gameObject.SetActive(true);
             sentFinal = true;
-            // This cancels the pending timeout disconnect.
-            StopAllCoroutines();
 
             PhotonManager.Instance.SendGridData(true);
         }

@@ -46,8 +46,10 @@ public class Scoper : MonoBehaviour {
         StopAllCoroutines();
 
         if (scope) {
-            // The parent is saved here so that exitScope can put the camera back under it.
-            _originalCameraContainer = camera.parent;
+            // The parent is saved here so that exitScope can put the camera back under it. A camera
+            // already in the scope container keeps the parent saved before.
+            if (camera.parent != _cameraContainer)
+                _originalCameraContainer = camera.parent;
             StartCoroutine(enterScope(camera));
             // Scoping becomes true at once, before the camera has finished moving.
             _scoping = true;
@@ -87,6 +89,10 @@ public class Scoper : MonoBehaviour {
         if (_visuals) {
             _visuals.SetActive(false);
         }
+
+        // Without an earlier enter there is no parent to go back to.
+        if (!_originalCameraContainer)
+            yield break;
 
         camera.SetParent(_originalCameraContainer);
 

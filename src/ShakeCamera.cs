@@ -35,6 +35,11 @@ public class ShakeCamera : MonoBehaviour {
         }
     }
 
+    // Disabling stops the coroutine, so the next Shake starts a new one.
+    void OnDisable () {
+        isRunning = false;
+    }
+
     IEnumerator Shake() {
         isRunning = true;
 

@@ -214,7 +214,7 @@ public class archer : MonoBehaviour
         // below, which routes the frame into the teleport branch instead.
         if (_character.Controlled || _character.IsRemoteControlled)
         {
-            if (_shootMode == shootMode.Teleport)
+            if (_shootMode == shootMode.Teleport && _character.CurrentTarget)
             {
                 currentDistance =  (_transform.position - _character.CurrentTarget.Position).magnitude;
                 direction = (_character.CurrentTarget.Position - _transform.position).normalized;

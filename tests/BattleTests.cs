@@ -96,6 +96,13 @@ public class BattleTests : GameTest
         Assert.True(Shown("Game over panel"));
         Assert.Equal((165, 1, "+25"), (Data.Gold, Data.Level, Text("DefeatGold")));
         Assert.Matches("\"Gold\": *\"?165", File.ReadAllText(Environment.GetEnvironmentVariable("PLAYFAB_STORE")));
+        // Both sides wiped out in the same frame: a defeat, paid once
+        Play("click TryAgain", "wait 1");
+        Go();
+        Units.ForEach(u => u.Damage(10000, u.Position, 0, 0, 0));
+        Fight();
+        Assert.True(Shown("Game over panel") && !Shown("Victory panel"));
+        Assert.Equal((190, 1), (Data.Gold, Data.Level));
     }
 
     // J2

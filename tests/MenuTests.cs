@@ -209,6 +209,14 @@ public class MenuTests : GameTest
             Data.LastAd = DateTime.Now.AddSeconds(-301);
             Assert.True(Until(() => Usable("WatchAd"), 5));
             Assert.Equal("+50", Text("AdReward"));
+            // The limit passes while the button is hidden mid-countdown
+            Data.LastAd = DateTime.Now.AddSeconds(-235);
+            Play("click ShopButton", "click ShopBack", "wait 0.1", "click ShopButton");
+            Data.LastAd = DateTime.Now.AddSeconds(-301);
+            Play("click ShopBack", "wait 0.5");
+            Assert.Equal("+50", Text("AdReward"));
+            Play("click WatchAd", "wait 0.5");
+            Assert.Equal(50, Data.Gold);
         }
         finally
         {

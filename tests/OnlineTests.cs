@@ -18,6 +18,7 @@ public class OnlineTests : GameTest
     readonly List<PhotonClient> _clients = new List<PhotonClient>();
     readonly List<(byte code, object value)> _got = new List<(byte, object)>();
     readonly List<string> _seen = new List<string>();
+    int[] _bobGrid = ArcherGrid;
 
     public OnlineTests()
     {
@@ -72,8 +73,12 @@ public class OnlineTests : GameTest
             _got.Add((code, ((object[])content)[code < 100 ? 0 : 1]));
             if (code == 103 || code == 104) Send(b, code, null);
             if (code == 104)
-                b.SendInstantiate("Units/Archer", UnityEngine.Object.FindObjectsOfType<BattleGrid>()
-                    .First(g => g.Team == BattleGrid.teamside.Enemy).SpawnPoints[0].position, Quaternion.identity);
+            {
+                var points = UnityEngine.Object.FindObjectsOfType<BattleGrid>().First(g => g.Team == BattleGrid.teamside.Enemy).SpawnPoints;
+                for (int i = 0; i < _bobGrid.Length; i++)
+                    if (_bobGrid[i] >= 0)
+                        b.SendInstantiate(Example.Assets.Units[_bobGrid[i]].UnitPath, points[i].position, Quaternion.identity);
+            }
         };
         b.Connect("1");
         Assert.True(Net(() => b.Connected));
@@ -118,18 +123,19 @@ public class OnlineTests : GameTest
 
     static readonly int[] ArcherGrid = { 0, -1, -1, -1, -1, -1 };
 
-    // Match setup to battle: the game a Gunner, Bob an Archer; both ready and final.
-    void Battle(PhotonClient b)
+    // Match setup to battle: the game a Gunner (or the cards given), Bob an Archer (or _bobGrid); both ready and final.
+    void Battle(PhotonClient b, params int[] cards)
     {
         Setup(b);
-        Play("click Card2", "click PlayerCell1", "click Ready");
+        cards = cards.Length > 0 ? cards : new[] { 2 };
+        Play(cards.SelectMany((c, i) => new[] { "click Card" + c, "click PlayerCell" + (i + 1) }).Append("click Ready").ToArray());
         Got(101);
-        Send(b, 101, ArcherGrid);
+        Send(b, 101, _bobGrid);
         Got(102);
-        Send(b, 102, ArcherGrid);
+        Send(b, 102, _bobGrid);
         Assert.True(Net(() => Manager.Instance && Find<Text>("TapText").enabled));
         Play("click Play");
-        Assert.True(Net(() => Manager.Instance.Allies.Count == 1 && Manager.Instance.Enemies.Count == 1 && Time.timeScale > 0));
+        Assert.True(Net(() => Manager.Instance.Allies.Count == cards.Length && Manager.Instance.Enemies.Count == _bobGrid.Count(u => u >= 0) && Time.timeScale > 0));
     }
 
     // Bob leaves too, as the opponent's game disconnects at its result.
@@ -177,6 +183,11 @@ public class OnlineTests : GameTest
         string me = PlayFabManager.Instance.PlayFabID;
         Assert.True(Net(() => b.FindFriends(new[] { me }) && b.Friends != null && b.Friends[0].IsOnline));
         Assert.Equal("已连接", Text("Status"));
+        var points = Find<Text>("Points");
+        Play("click LobbyBack");
+        Data.MultiplayerXP = 90;
+        SaveManager.Instance.Save();
+        Assert.Equal("积分: 60", points.text);
     }
 
     [Fact]
@@ -267,6 +278,31 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void J29_TargetsAndControlAreExchangedWithTheOpponent()
+    {
+        Lobby();
+        var b = Bob();
+        _bobGrid = new[] { -1, -1, 0, 7, -1, 0 };
+        Battle(b, 13, 2);
+        // Bob controls his ninja (teleport) and it has no target
+        var ninja = Manager.Instance.Enemies[1];
+        b.RaiseEvent(4, new object[] { ninja.photonID, true });
+        Assert.True(Net(() => ninja.IsRemoteControlled));
+        b.RaiseEvent(1, new object[] { ninja.photonID, b.Time, 0f, -1, -1 });
+        Assert.True(Net(() => !ninja.CurrentTarget, 5));
+        EngineHost.Run(1);
+        Assert.DoesNotContain("NullReferenceException", Log.ToString());
+        // The hunter shoots only air units, so it walks to the nearest enemy; when the gunner has shot that archer,
+        // Bob is told the hunter's next nearest.
+        var (hunter, first) = (Manager.Instance.Allies[0], Manager.Instance.Enemies[0]);
+        int told = 0;
+        b.OnEventCall += (code, content, sender) => { if (code == 1 && (int)((object[])content)[0] == hunter.photonID) told = (int)((object[])content)[4]; };
+        Assert.True(Net(() => first.Dead, 30));
+        Assert.True(Net(() => told > 0, 10));
+        Assert.Contains(told, Manager.Instance.Enemies.Where(u => !u.Dead).Select(u => u.photonID));
+    }
+
+    [Fact]
     public void J30_LeaderboardTabsListNamesAndPointsWithOwnRowColouredAndShown()
     {
         Accounts(Enumerable.Range(0, 105).Select(i => ($"{i:X16}", "P" + i, 1000 - i)).ToArray());
@@ -285,9 +321,9 @@ public class OnlineTests : GameTest
         Play("toggle AroundTab on");
         var around = rows();
         Assert.Equal(100, around.Length);
-        Assert.Equal(("1. P7", "993", false), around[0]);
-        Assert.Equal(("99. Bob", "30", false), around[98]);
-        Assert.Equal(("100. Alice", "0", true), around[99]);
+        Assert.Equal(("8. P7", "993", false), around[0]);
+        Assert.Equal(("106. Bob", "30", false), around[98]);
+        Assert.Equal(("107. Alice", "0", true), around[99]);
         Assert.True(board.scrollRect.verticalNormalizedPosition < 0.05f);
     }
 
@@ -365,6 +401,17 @@ public class OnlineTests : GameTest
         Assert.True(Until(() => Shown("Overlay"), 95));
         Assert.Equal(empty, Got(102));
         Message("The opponent left the game");
+
+        // Bob is ready just after the time ran out: the game waits for his final grid.
+        Leave(b);
+        Invited(b, true);
+        Assert.True(Until(() => Shown("Overlay"), 95));
+        Send(b, 101, ArcherGrid);
+        Assert.True(Net(() => Shown("OpponentReady")));
+        EngineHost.Run(6);
+        Assert.False(Shown("MessageText"));
+        Send(b, 102, ArcherGrid);
+        Message("You did not set up any units");
 
         Leave(b);
         Invited(b, false);
