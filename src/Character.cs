@@ -1273,7 +1273,7 @@ public class Character : MonoBehaviour, IPunObservable {
             {
                 Vector3 position = _transform.position;
                 Vector3 partPos = new Vector3(position.x, _transform.position.y + 2, _transform.position.z);
-                ParticleSystem part = (ParticleSystem)Instantiate(dieParticles, partPos, _transform.rotation);
+                ParticleSystem part = Instantiate(dieParticles, partPos, _transform.rotation);
                 part.transform.Rotate(Vector3.up * Random.Range(160f, 20f));
             }
         }

@@ -42,7 +42,7 @@ public class FlyCamera : MonoBehaviour {
 
 		// The field is replaced by the spawned instance, so later activation calls affect the
 		// copy, not the prefab asset.
-		JoystickPrefab = Instantiate(JoystickPrefab) as Transform;
+		JoystickPrefab = Instantiate(JoystickPrefab);
 		JoystickPrefab.gameObject.SetActive(false);
 	}
 

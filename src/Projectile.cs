@@ -79,7 +79,7 @@ public class Projectile : MonoBehaviour
 		float step = _speed * Time.deltaTime;
 		Vector3 forward = _transform.forward;
 		RaycastHit hit;
-		if(Physics.Raycast(_transform.position, forward, out hit, step, (int)_targets))
+		if(Physics.Raycast(_transform.position, forward, out hit, step, _targets))
 		{
 			_transform.position = hit.point;
 			Hit(Manager.Instance.GetCharacter(hit.collider));
@@ -107,7 +107,7 @@ public class Projectile : MonoBehaviour
 
 		if(_radius > 0)
 		{
-			foreach(Collider col in Physics.OverlapSphere(position, _radius, (int)_targets))
+			foreach(Collider col in Physics.OverlapSphere(position, _radius, _targets))
 			{
 				Character other = Manager.Instance.GetCharacter(col);
 				if(other && !other.Dead && !hits.Contains(other))

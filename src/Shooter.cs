@@ -52,7 +52,7 @@ public class Shooter : MonoBehaviour {
             pr.z += SyncedRandom.Range(-inaccuracy, inaccuracy);
 
             if (!Manager.Instance.GameSetup.Pooling) {
-                projectile = Instantiate(_projectile, point.position, pr) as Projectile;
+                projectile = Instantiate(_projectile, point.position, pr);
             }
             else {
                 projectile = Manager.Instance.GetProjectile(Spawn(_projectile.gameObject, point.position, pr));

@@ -233,7 +233,7 @@ public class archer : MonoBehaviour
                 if (!AttackCharged)
                     return;
 
-                var cols = Physics.OverlapSphere(_transform.position, _radius, (int)TargetsLayer);
+                var cols = Physics.OverlapSphere(_transform.position, _radius, TargetsLayer);
 
                 foreach (var col in cols)
                 {
@@ -275,7 +275,7 @@ public class archer : MonoBehaviour
                     Debug.DrawRay(_transform.position + _originOffset, _transform.forward * _teleportDistance, Color.cyan, 0.2f);
 
                     RaycastHit hit;
-                    if (Physics.SphereCast(_transform.position + _originOffset, 0.2f, _transform.forward, out hit, _teleportDistance, (int)TargetsLayer)) {
+                    if (Physics.SphereCast(_transform.position + _originOffset, 0.2f, _transform.forward, out hit, _teleportDistance, TargetsLayer)) {
                         Character character = Manager.Instance.GetCharacter(hit.collider);
                         if (character)
                         {
@@ -321,7 +321,7 @@ public class archer : MonoBehaviour
                     Debug.DrawRay(_transform.position + _originOffset, direction * _teleportDistance, Color.cyan, 0.05f);
 
                     RaycastHit hit;
-                    if (Physics.Raycast(_transform.position + _originOffset, direction, out hit, _teleportDistance, (int)TargetsLayer)) {
+                    if (Physics.Raycast(_transform.position + _originOffset, direction, out hit, _teleportDistance, TargetsLayer)) {
                         Character character = Manager.Instance.GetCharacter(hit.collider);
                         if (character)
                         {
@@ -538,7 +538,7 @@ public class archer : MonoBehaviour
                 if (ShootMode == shootMode.Rigidbody)
                 {
                     if (!Manager.Instance.GameSetup.Pooling)
-                        newArrow = Instantiate(arrow, arrowSpawner.position, offsetRotation) as Arrow;
+                        newArrow = Instantiate(arrow, arrowSpawner.position, offsetRotation);
                     else
                         newArrow = Spawn(arrow.gameObject, arrowSpawner.position, offsetRotation).GetComponent<Arrow>();
 
@@ -561,7 +561,7 @@ public class archer : MonoBehaviour
                         Projectile p = null;
 
                         if (!Manager.Instance.GameSetup.Pooling)
-                            p = Instantiate(_projectilePrefab, arrowSpawner.position, offsetRotation) as Projectile;
+                            p = Instantiate(_projectilePrefab, arrowSpawner.position, offsetRotation);
                         else
                         {
                             p = Manager.Instance.GetProjectile(Spawn(_projectilePrefab.gameObject, arrowSpawner.position, offsetRotation));
@@ -603,7 +603,7 @@ public class archer : MonoBehaviour
                             Projectile p2 = null;
 
                             if (!Manager.Instance.GameSetup.Pooling)
-                                p2 = Instantiate(_projectilePrefab, extraSpawner.position, offsetRotation) as Projectile;
+                                p2 = Instantiate(_projectilePrefab, extraSpawner.position, offsetRotation);
                             else
                             {
                                 p2 = Manager.Instance.GetProjectile(Spawn(_projectilePrefab.gameObject, extraSpawner.position, offsetRotation));
@@ -639,7 +639,7 @@ public class archer : MonoBehaviour
                     Debug.DrawRay(fromPos, direction * _distance, Color.magenta, .2f);
 
                     RaycastHit hit;
-                    if (Physics.Raycast(fromPos, direction, out hit, _distance, (int)TargetsLayer)) {
+                    if (Physics.Raycast(fromPos, direction, out hit, _distance, TargetsLayer)) {
                         Character character = Manager.Instance.GetCharacter(hit.collider);
                         if (character)
                             character.Damage(_character.damage, _transform.position, _knobackForce, 0, 0, _character, false);
@@ -666,7 +666,7 @@ public class archer : MonoBehaviour
                         addHeight = addHeight * 0;
 
                     var cols = Physics.OverlapSphere(_transform.position + ((_transform.forward * _forwardOriginOffset) + addHeight), 
-                                _radius, (int)TargetsLayer);
+                                _radius, TargetsLayer);
 
                     foreach (var col in cols)
                     {
@@ -679,7 +679,7 @@ public class archer : MonoBehaviour
                 else if (ShootMode == shootMode.Teleport) {
                     RaycastHit hit;
                     // Strikes along the current facing, reaching as far as _distance.
-                    if (Physics.Raycast(_transform.position + _originOffset, _transform.forward, out hit, _distance, (int)TargetsLayer)) {
+                    if (Physics.Raycast(_transform.position + _originOffset, _transform.forward, out hit, _distance, TargetsLayer)) {
                         Character character = Manager.Instance.GetCharacter(hit.collider);
                         if (character)
                             character.Damage(_character.damage, _transform.position, _knobackForce, 0f, 0f, _character, false);
@@ -693,7 +693,7 @@ public class archer : MonoBehaviour
                         origin = arrowSpawner;
 
                     var cols = Physics.SphereCastAll(_transform.position + _originOffset, 1, origin.forward, 
-                        _distance, (int)TargetsLayer);
+                        _distance, TargetsLayer);
 
                     foreach (var col in cols)
                     {
