@@ -462,7 +462,6 @@ public class BattleGrid : MonoBehaviour
 
     private void OnDrawGizmos()
     {
-        var t = transform;
         Gizmos.color = Color.blue;
         for (int i = 0; i < SpawnPoints.Length; i++)
         {

@@ -14,8 +14,6 @@ public class BoxColliderVisual : MonoBehaviour
     // dark cyan.
     Gizmos.color = Color.cyan / 2f;
 
-    Bounds b = collider.bounds;
-
-    Gizmos.DrawCube(b.center, collider.bounds.size);
+    Gizmos.DrawCube(collider.bounds.center, collider.bounds.size);
   }
 }

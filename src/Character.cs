@@ -1054,7 +1054,7 @@ public class Character : MonoBehaviour, IPunObservable {
             {
                 if (!Manager.Instance.GameSetup.Pooling)
                 {
-                    ParticleSystem particle = Instantiate(_healParticles, _transform.position, _transform.rotation) as ParticleSystem;
+                    Instantiate(_healParticles, _transform.position, _transform.rotation);
                 }
                 else
                 {
@@ -1840,11 +1840,7 @@ public class Character : MonoBehaviour, IPunObservable {
                 _verticalRotator.localRotation = newRot;
             }
         }
-        Vector3 euler;
-        euler = _transform.rotation.eulerAngles;
-        Vector3 newRotation;
-        newRotation = euler + eulerAngles;
-        _transform.rotation = Quaternion.Euler(newRotation);
+        _transform.rotation = Quaternion.Euler(_transform.rotation.eulerAngles + eulerAngles);
         
         if (_animator)
         {
@@ -2159,8 +2155,7 @@ public class Character : MonoBehaviour, IPunObservable {
                     Character character = characters[i];
                     if (!character.Dead)
                     {
-                        Vector3 localPos2 = Position;
-                        Vector3 diff = localPos2 - character.Position;
+                        Vector3 diff = Position - character.Position;
                         float curDistance = diff.sqrMagnitude;
                         if (curDistance < newNearest)
                         {

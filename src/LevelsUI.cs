@@ -160,8 +160,6 @@ public class LevelsUI : MonoBehaviour
     private void SetActiveLevel()
     {
         int currentPlayerLevel = SaveManager.Instance.Data.Level;
-        int levels = MainMenu.Instance.Database.Levels.Length;
-
         // Button i is set from database level i; the lists stay parallel because Setup created one
         // button per level in order.
         for (int i = 0; i < _levels.Count; i++)
@@ -195,20 +193,15 @@ public class LevelsUI : MonoBehaviour
         if (_transitioning)
             return;
 
-        RectTransform page = _pages[_currentPage];
-        RectTransform newPage = null;
-
         if (next)
         {
             // The index moves before the slide starts, so the Refresh at its end shows the buttons
             // for the new page.
             _currentPage++;
-            newPage = _pages[_currentPage];
         }
         else
         {
             _currentPage--;
-            newPage = _pages[_currentPage];
         }
 
         StartCoroutine(transitionPage(next));
@@ -226,7 +219,6 @@ public class LevelsUI : MonoBehaviour
 
         _transitioning = true;
         float lerp = 0;
-        float time = _pagesDistance / _transitionSpeed;
 
         int dir = 1;
         if (!forward)

@@ -63,8 +63,7 @@ public class LoadingScreen : MonoBehaviour
         SetProgress(0);
         _loadingText.text = "加载中";
         _currentDotTime = _loadingTextDotsTime;
-        Sprite sp = Resources.Load<Sprite>(_database.GetLoadingImage);
-        _backgroundImage.sprite = sp;
+        _backgroundImage.sprite = Resources.Load<Sprite>(_database.GetLoadingImage);
         _hitText.text = _database.GetLoadingHint;
         _loadingText.enabled = true;
         _tapText.enabled = false;

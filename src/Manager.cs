@@ -249,17 +249,8 @@ public class Manager : MonoBehaviour
                 DestroyImmediate(components[i]);
             }
         }
-        for (int i = 0; i < components.Length; i++)
-        {
-            if (components[i] is MobileTouchCamera || components[i] is MobileTouchPickable ||
-                components[i] is TouchInputController || components[i] is FlyCamera)
-            {
-                DestroyImmediate(components[i]);
-            }
-        }
 
-        Transform fpsCamera = fpsCameraComp.transform;
-        _firstPersonCamera = fpsCamera;
+        _firstPersonCamera = fpsCameraComp.transform;
         if (_firstPersonCamera)
         {
             _firstPersonCamera.gameObject.SetActive(false);
@@ -860,9 +851,7 @@ public class Manager : MonoBehaviour
         }
         if (collider.CompareTag("Knight"))
         {
-            Character unit = GetCharacter(collider);
-
-            FPSMode(unit);
+            FPSMode(GetCharacter(collider));
         }
     }
 

@@ -465,8 +465,7 @@ public class MultiplayerMenu : MonoBehaviour
         {
             photonInstance = Instantiate(photonPrefab);
 
-            int multiplayerXP = SaveManager.Instance.Data.MultiplayerXP;
-            rankData = multiplayerSettings.GetRankData(multiplayerXP);
+            rankData = multiplayerSettings.GetRankData(SaveManager.Instance.Data.MultiplayerXP);
             photonInstance.SetRankData(rankData);
 
             photonInstance.onProgressConnected += PhotonInstance_onProgressConnected;
