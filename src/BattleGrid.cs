@@ -187,7 +187,7 @@ public class BattleGrid : MonoBehaviour
         }
         else
         {
-            bool contemplated = false;
+            bool colorSet = false;
             if (PhotonManager.Instance != null)
             {
                 Color? col = PhotonManager.Instance.GetOpponentColor();
@@ -195,11 +195,11 @@ public class BattleGrid : MonoBehaviour
                 {
                     Manager.Instance.SetTeamColor(_gridData.Team, col.Value);
 
-                    contemplated = true;
+                    colorSet = true;
                 }
             }
 
-            if (!contemplated && _gridData.Flag)
+            if (!colorSet && _gridData.Flag)
             {
                 // The sprite's region is copied out of its texture so only the flag's own pixels
                 // are averaged. GetPixels needs a readable texture.

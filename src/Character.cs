@@ -1834,8 +1834,8 @@ public class Character : MonoBehaviour, IPunObservable {
             movement = agent.angularSpeed * horizontalSpeedMultiplier * Time.deltaTime * mouseVertical;
             rot = Quaternion.AngleAxis(movement, -Vector3.right);
             newRot = _verticalRotator.localRotation * rot;
-            float test = Quaternion.Angle(Quaternion.identity, newRot);
-            if (test < up)
+            float angle = Quaternion.Angle(Quaternion.identity, newRot);
+            if (angle < up)
             {
                 _verticalRotator.localRotation = newRot;
             }
@@ -1879,16 +1879,16 @@ public class Character : MonoBehaviour, IPunObservable {
             }
         }
 
-        bool _sightSelected = false;
+        bool shoot = false;
         if (AttackInputEnabled)
         {
-            _sightSelected = ControlFreak2.CF2Input.GetButton("Fire1");
+            shoot = ControlFreak2.CF2Input.GetButton("Fire1");
         }
         else
         {
-            _sightSelected = false;
+            shoot = false;
         }
-        SetShooting(_sightSelected);
+        SetShooting(shoot);
 
         if (ControlFreak2.CF2Input.GetButtonDown("Fire2"))
         {

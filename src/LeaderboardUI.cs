@@ -177,7 +177,7 @@ public class LeaderboardUI : MonoBehaviour
       float rowVisibleCount = viewoport.rect.height / entryPrefab.rectTransform.rect.height;
       // Row offset that centres the player, floored at 0: index 30 with 10 visible gives 30 - 5 +
       // 0.5 = 25.5.
-      float verticalNormalizedPosition = Mathf.Max((playerIndex - rowVisibleCount / 2f) + 0.5f, 0f);
+      float rowOffset = Mathf.Max((playerIndex - rowVisibleCount / 2f) + 0.5f, 0f);
 
       // All rows fit, so stay at the top (1 is top, 0 is bottom).
       if(leaderboard.Count - rowVisibleCount <= 0){
@@ -193,7 +193,7 @@ public class LeaderboardUI : MonoBehaviour
       }else{
         // Offset over scrollable rows, inverted: 100 rows, 10 visible, 25.5 gives 1 - 25.5 / 90 ≈
         // 0.72.
-        scrollRect.verticalNormalizedPosition = 1f - (verticalNormalizedPosition / (leaderboard.Count - rowVisibleCount));
+        scrollRect.verticalNormalizedPosition = 1f - (rowOffset / (leaderboard.Count - rowVisibleCount));
       }
     }
   }

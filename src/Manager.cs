@@ -475,8 +475,8 @@ public class Manager : MonoBehaviour
 
             // Gathers each team's renderer objects so they are combined into that team's baker and
             // drawn with its colour material.
-            List<GameObject> toDelete = new List<GameObject>();
-            List<GameObject> toDelete2 = new List<GameObject>();
+            List<GameObject> toBakePlayer = new List<GameObject>();
+            List<GameObject> toBakeEnemy = new List<GameObject>();
 
             for (int i = 0; i < _allies.Count; i++)
             {
@@ -487,13 +487,13 @@ public class Manager : MonoBehaviour
                     {
                         if (renderers[j].enabled)
                         {
-                            toDelete.Add(renderers[j].gameObject);
+                            toBakePlayer.Add(renderers[j].gameObject);
                         }
                     }
                     MeshFilter[] filters = _allies[i].GetComponentsInChildren<MeshFilter>();
                     for (int j = 0; j < filters.Length; j++)
                     {
-                        toDelete.Add(filters[j].gameObject);
+                        toBakePlayer.Add(filters[j].gameObject);
                     }
                 }
             }
@@ -506,22 +506,19 @@ public class Manager : MonoBehaviour
                     {
                         if (renderers[j].enabled)
                         {
-                            toDelete2.Add(renderers[j].gameObject);
+                            toBakeEnemy.Add(renderers[j].gameObject);
                         }
                     }
                     MeshFilter[] filters = _enemies[i].GetComponentsInChildren<MeshFilter>();
                     for (int j = 0; j < filters.Length; j++)
                     {
-                        toDelete2.Add(filters[j].gameObject);
+                        toBakeEnemy.Add(filters[j].gameObject);
                     }
                 }
             }
 
-            GameObject[] dl = toDelete.ToArray();
-            GameObject[] dl2 = toDelete2.ToArray();
-
-            _meshBakerPlayer.AddDeleteGameObjects(dl, null, true);
-            _meshBakerEnemy.AddDeleteGameObjects(dl2, null, true);
+            _meshBakerPlayer.AddDeleteGameObjects(toBakePlayer.ToArray(), null, true);
+            _meshBakerEnemy.AddDeleteGameObjects(toBakeEnemy.ToArray(), null, true);
 
             _meshBakerPlayer.Apply();
             _meshBakerEnemy.Apply();
@@ -590,32 +587,31 @@ public class Manager : MonoBehaviour
     {
         // A unit spawned later is merged into its team's baked mesh and the baker is reapplied at
         // once.
-        List<GameObject> toDelete = new List<GameObject>();
+        List<GameObject> toBake = new List<GameObject>();
 
         SkinnedMeshRenderer[] renderers = character.GetComponentsInChildren<SkinnedMeshRenderer>();
         for (int j = 0; j < renderers.Length; j++)
         {
             if (renderers[j].enabled)
             {
-                toDelete.Add(renderers[j].gameObject);
+                toBake.Add(renderers[j].gameObject);
             }
         }
-        MeshRenderer[] filters = character.GetComponentsInChildren<MeshRenderer>();
-        for (int j = 0; j < filters.Length; j++)
+        MeshRenderer[] meshRenderers = character.GetComponentsInChildren<MeshRenderer>();
+        for (int j = 0; j < meshRenderers.Length; j++)
         {
-            toDelete.Add(filters[j].gameObject);
+            toBake.Add(meshRenderers[j].gameObject);
         }
 
-        GameObject[] dl = toDelete.ToArray();
         if (team.Team == BattleGrid.teamside.Player)
         {
-            _meshBakerPlayer.AddDeleteGameObjects(dl, null, true);
+            _meshBakerPlayer.AddDeleteGameObjects(toBake.ToArray(), null, true);
             _meshBakerPlayer.Apply();
         }
         else
         {
 
-            _meshBakerEnemy.AddDeleteGameObjects(dl, null, true);
+            _meshBakerEnemy.AddDeleteGameObjects(toBake.ToArray(), null, true);
             _meshBakerEnemy.Apply();
         }
     }

@@ -17,9 +17,9 @@ public class UndergroundAbility : Ability
     /// <summary>
     /// While burrowed the owner's collider and attack input are off. Passing false restores both.
     /// </summary>
-    protected override void Effect(bool boolean)
+    protected override void Effect(bool moving)
     {
-        _moving = boolean;
+        _moving = moving;
         _owner.Animator.SetBool(_animUndergroundHash, _moving);
         _collider.enabled = !_moving;
         _owner.AttackInputEnabled = !_moving;
